@@ -15,7 +15,6 @@ using Elvavex.WebModules.Services;
 using Microsoft.AspNetCore.Http;
 using System.Text.Json;
 using Elvavex.WebModules.EventBus;
-using Elvavex.Web.Models.UI;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Primitives;
 using Microsoft.Extensions.DependencyInjection;

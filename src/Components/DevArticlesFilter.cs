@@ -17,7 +17,7 @@ namespace Elvavex.WebModules.Components
     /// chosen filter under a per-module key and publishes a copy of it on the scoped event bus
     /// whenever it changes.
     /// </summary>
-    public class DevArticlesFilter : ContentBase.FrontComponentContentBase<Configs.ArticleConfig, Article>
+    public class DevArticlesFilter : FrontComponentContentBase<Configs.ArticleConfig, Article>
     {
         protected ArticleFilterEvent? currentFilter = null;
         protected bool filterVisible = false;

@@ -1,6 +1,7 @@
 using Elvavex.Contents;
 using Elvavex.Helpers;
-using Elvavex.UI;
+using Elvavex.WebModules.UploadLibrary;
+using Elvavex.WebModules.UploadLibrary.Interfaces;
 using Elvavex.Web;
 using Elvavex.Web.Components;
 using Elvavex.Web.Services;
@@ -11,6 +12,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 

@@ -4,7 +4,6 @@ using Elvavex.Sites;
 using Elvavex.Web;
 using Elvavex.Web.Components;
 using Elvavex.Web.Helpers;
-using Elvavex.Web.Interfaces;
 using Elvavex.Web.Models;
 using Elvavex.WebModules.Configs;
 using Elvavex.WebModules.Models;

@@ -62,9 +62,9 @@ public class DevTree : FrontComponentContentBase<TreeConfig,Tree>, IDevComponent
 
 	public virtual IEnumerable<Tree> GetSubItems(Tree item)
 	{
-		// Outside Free mode, collapsed items yield no children, so only the expanded path is
+		// Outside Full mode, collapsed items yield no children, so only the expanded path is
 		// queried.
-		if (item != null && Config.TreeType != TreeConfig.TreeTypes.Free && !Model.IsExpanded(item))
+		if (item != null && Config.TreeType != TreeType.Full && !Model.IsExpanded(item))
 			return new Tree[] {};
 		var parentUUID = item?.UUID;
 		var key = $"tree_subitems_{parentUUID}";

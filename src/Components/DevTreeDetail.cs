@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Elvavex.Config;
 using Elvavex.Web.Components;
-using Elvavex.Web.Exceptions;
 using Elvavex.Web.Models.Mvc;
 using Elvavex.WebModules.Models;
 using Microsoft.AspNetCore.Components;

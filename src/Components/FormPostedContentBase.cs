@@ -8,7 +8,6 @@ using Elvavex.Web.Config;
 using Elvavex.Web.Services;
 using Elvavex.WebModules.Configs;
 using Elvavex.WebModules.Models;
-using Elvavex.WebModules.Models.ContentComponents;
 using Elvavex.WebModules.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -102,8 +101,8 @@ namespace Elvavex.WebModules.Components
         {
             // Empty input fails only when the field is required; otherwise any non-empty value
             // must match the pattern.
-            if (string.IsNullOrEmpty(value)) return required ? ValidationStatus.Fail : ValidationStatus.Success;
-            return regex.IsMatch(value) ? ValidationStatus.Success : ValidationStatus.Fail;
+            if (string.IsNullOrEmpty(value)) return required ? ValidationStatus.Error : ValidationStatus.Success;
+            return regex.IsMatch(value) ? ValidationStatus.Success : ValidationStatus.Error;
         }
 
         public override async Task SetParametersAsync(ParameterView parameters)
@@ -116,7 +115,7 @@ namespace Elvavex.WebModules.Components
             // repository.
             if (Model != null && Model.SaveForm) repositoryService.CheckSchema<TFormModel>(Model.RepositoryName, true);
 
-            if(Model != null) stateConfig = Model.GetStateConfig(Model.SiteName);
+            if(Model != null) stateConfig = ((IStateConfigReference)Model).GetStateConfig(Model.SiteName);
         }
 
         protected virtual async Task submitForm(EditContext context)

@@ -1,5 +1,4 @@
 using Elvavex.Config;
-using Elvavex.Extensions.Devcomponents.Services;
 using Elvavex.Extensions.Web.Models;
 using Elvavex.Helpers;
 using Elvavex.Persistency;
@@ -39,6 +38,9 @@ namespace Elvavex.WebModules.Components
         public RenderFragment<Tuple<FrontComponentConfigBase<TConfig>, object>> PostComponent { get; set; }
 
         protected object customTemplateControl = null;
+
+        [Inject]
+        protected Services.ComponentContentService componentContentService { get; set; }
 
         #endregion
         #region ConfigProperties
@@ -112,7 +114,7 @@ namespace Elvavex.WebModules.Components
                 return m => b =>
                 {
                     b.OpenComponent(1, contentType);
-                    b.AddAttribute(2, nameof(IComponentModel.Model), m);
+                    b.AddAttribute(2, nameof(IDevComponentContent<TModel>.Model), m);
                     if (contentType.GetProperty(nameof(IModuleContent.ModuleKey)) != null) b.AddAttribute(3, nameof(IModuleContent.ModuleKey), Config.ModuleKey);
 
                     b.CloseComponent();

@@ -6,10 +6,7 @@ using Blazor.IntersectionObserver.Components;
 using Elvavex.Config;
 using Elvavex.Contents;
 using Elvavex.Helpers;
-using Elvavex.HtmlTag;
 using Elvavex.Persistency;
-using Elvavex.Query;
-using Elvavex.Serialization;
 using Elvavex.Services;
 using Elvavex.Sites;
 using Elvavex.Web;
@@ -29,8 +26,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
 using Blazor.IntersectionObserver.Components;
 using Elvavex.Persistency;
-using Elvavex.Web.Attributes;
-using Elvavex.Diagnostics;
 
 namespace Elvavex.WebModules.Components;
 
@@ -425,6 +420,16 @@ public partial class FrontComponentContentBase<TConfig, TContent> : FrontCompone
 
                 return true;
             });
+    }
+
+    /// <summary>
+    /// Lists every item of the module, unpublished ones too, in a message for the administrator.
+    /// </summary>
+    protected virtual async Task listItems()
+    {
+        using var context = RepositoryDbContext.Create(Config.RepositoryName);
+        var items = await dataService.GetData<TContent, TConfig>(Config, context, customizeSet, ParentUUID, null, false, dataSort);
+        await modalService.ShowMessageAsync(MessageLevel.Info, string.Join(", ", items.AsEnumerable().Select(it => it.UserKey ?? it.UUID)));
     }
 
     public virtual MarkupString GetItemClass(TContent item, int index, string prefix)

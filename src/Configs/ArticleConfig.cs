@@ -1,5 +1,4 @@
 using Elvavex.Config;
-using Elvavex.Attributes;
 using Elvavex.Web.Models;
 using Elvavex.WebModules.Models;
 using System.Collections.Generic;

@@ -10,36 +10,6 @@ using System.Threading.Tasks;
 
 namespace Elvavex.WebModules.Configs;
 
-public enum PaggingType
-{
-    None, // default - nepoužívá se stránkování
-    Pages, // s číslovanými stránkami
-    LoadMore, // s tlačítkem "Další" načítajícím další stránku ajax
-    Scrolling, // načítání dalších při dojetí k dolní hraně seznamu ajax
-    FirstPage // jen první strana
-}
-
-public interface IModuleContentConfig : IModuleConfig
-{
-    public string RepositoryName { get; set; }
-    public string FolderName { get; set; }
-
-    public bool HasDetail { get; set; }
-    public string DetailUrlFormat { get; set; }
-    public int PreviewWidth { get; set; }
-    public int PreviewHeight { get; set; }
-    public bool Lightbox { get; set; }
-    public int LightboxWidth { get; set; }
-    public int LightboxHeight { get; set; }
-
-    public int PageSize { get; set; }
-    public string PageParamName { get; set; }
-    public PaggingType PaggingType { get; set; }
-    public int DataCount { get; set; }
-    public ListOrderConfigItems Orders { get; set; }
-    public bool HideOnEmpty { get; set; }
-
-}
 public abstract class ContentConfigBase<T> : ModuleConfigBase, IModuleContentConfig where T : ContentBase
 {
     public string RepositoryName { get; set; }

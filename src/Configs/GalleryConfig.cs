@@ -4,15 +4,6 @@ using Elvavex.WebModules.Models;
 
 namespace Elvavex.WebModules.Configs;
 
-public enum ImageCaptionPosition
-{
-    None,
-    After,
-    Below,
-    Above,
-    Fade
-}
-
 /// <summary>
 /// Galleries open images in a lightbox and page 50 images at a time, sorted by Sequence ascending.
 /// </summary>

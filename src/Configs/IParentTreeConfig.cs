@@ -24,4 +24,14 @@ public interface IParentTreeConfig
     /// Klíč kterým se identifikuje seznam hodnot v seznamu
     /// </summary>
     string MultiCategoryKey { get; set; }
+
+    /// <summary>
+    /// Nadřazený modul ve tvaru "konfigurace|..."
+    /// </summary>
+    string WithParent { get; set; }
+
+    /// <summary>
+    /// Maximální úroveň zanoření, null bez omezení
+    /// </summary>
+    int? MaximumLevel { get; set; }
 }

@@ -3,10 +3,7 @@ using Elvavex.Web.Services.Editable;
 using Elvavex.Web.Services;
 using Microsoft.AspNetCore.Components;
 using System.Collections.Generic;
-using Elvavex.Web.Services.Exceptions;
 using Elvavex.Helpers;
-using Elvavex.Helpers.Exceptions;
-using Elvavex.Loggers;
 using Elvavex.Sites;
 using System.Linq;
 

@@ -10,12 +10,6 @@ using Elvavex.WebModules.Models;
 
 namespace Elvavex.WebModules.Configs;
 
-public enum TreeType
-{
-    Expand,     // rozevírající se <ul> prvků 
-    Tile        // stromek dlaždic
-}
-
 public class TreeConfig : ContentConfigBase<Elvavex.WebModules.Models.Tree>
 {
     public TreeType TreeType { get; set; }

@@ -29,7 +29,7 @@ namespace Elvavex.WebModules.Editables
                     if (stateConfig != null)
                     {
                         yield return this.ContentField(it => it.State)
-                         .WithCustomEditor<StateFieldEditor>(new ControlParam<StateConfig>(stateConfig));
+                         .WithCustomEditor<StateFieldEditor>(new ControlParam<Configs.IStateConfig>(stateConfig));
                     }
                 }
             }

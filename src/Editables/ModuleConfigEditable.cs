@@ -2,8 +2,6 @@ namespace Elvavex.WebModules.Editables;
 
 using Elvavex.Config;
 using Elvavex.Helpers;
-using Elvavex.Persistency.Linq;
-using Elvavex.Persistency.Query;
 using Elvavex.Persistency;
 using Elvavex.WebModules.Configs;
 using Elvavex.WebModules.Editables.Editors;
@@ -17,7 +15,6 @@ using Elvavex.Web.Services.Editable.Options;
 using Elvavex.Web.Services.Editable;
 using Elvavex.Web.Services;
 using Elvavex.Contents;
-using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Linq;

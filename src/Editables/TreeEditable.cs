@@ -28,7 +28,7 @@ namespace Elvavex.WebModules.Editables
             // Parent category is optional; null makes the category a top-level node. The edit
             // context is passed as the filter for the tree lookup.
             yield return EditableHelpers.ContentField(this, it => it.ParentTreeUUID)
-                .WithTreeLookupEditor(filter: context,configure: (opts)=> { opts.AllowNull = true;});
+                .WithTreeLookupEditor(context, (opts)=> { opts.AllowNull = true;});
 
             // Text goes into a separate "Obsah" group and is edited as rich text, unlike the plain
             // fields above.

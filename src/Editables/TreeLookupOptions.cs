@@ -7,6 +7,7 @@ using Elvavex.WebModules.Models;
 using Elvavex.Contents;
 using Microsoft.AspNetCore.Components.Rendering;
 using System;
+using System.Collections;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -21,6 +22,39 @@ namespace Elvavex.WebModules.Editables
         public Func<IQueryable<ViewTree>, IQueryable<ViewTree>> OnQuery { get; set; }       
 
         public string[] DisabledUUIDs { get; set; }
+
+        public string FolderName { get; set; }
+
+        public override Task<IEnumerable> GetData(string search)
+        {
+            using (var ctx = RepositoryDbContext.Create(RepositoryName))
+            {
+                IQueryable<ViewTree> q = ctx.Set<ViewTree>();
+                if (OnQuery != null) q = OnQuery(q);
+
+                // ViewTree holds one row per category and ancestor; the ParentTreeUUID of a row is
+                // the parent of its RootUUID, so the row whose root has no parent carries the full
+                // path, and each category keeps just that one.
+                q = q.Where(it => it.ParentTreeUUID == null || it.ParentTreeUUID == "");
+
+                if (!string.IsNullOrEmpty(FolderName))
+                    q = q.Where(it => it.FolderName == FolderName);
+
+                if (DisabledUUIDs?.Any() == true)
+                {
+                    var disabled = DisabledUUIDs;
+                    q = q.Where(it => !disabled.Contains(it.UUID));
+                }
+
+                if (!string.IsNullOrWhiteSpace(search))
+                {
+                    var s = search.Trim().ToLower();
+                    q = q.Where(it => it.TitlePath != null && it.TitlePath.ToLower().Contains(s));
+                }
+
+                return Task.FromResult((IEnumerable)q.OrderBy(it => it.TitlePath).ToList());
+            }
+        }
 
         public override string GetLookupText(object item)
         {

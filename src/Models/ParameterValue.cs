@@ -1,5 +1,4 @@
 using Elvavex.Contents;
-using Elvavex.Web.Attributes;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq.Expressions;
 

@@ -1,7 +1,7 @@
+using Elvavex.Persistency;
 using Elvavex.Helpers;
 using Elvavex.Web.Components.Editable;
 using Elvavex.Web.Config;
-using Elvavex.Web.Menues;
 using Elvavex.Web.Models;
 using Elvavex.Web.Services.Editable.Options;
 using Elvavex.WebModules.Components.Editors;

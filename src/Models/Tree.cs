@@ -1,5 +1,4 @@
 using Elvavex.Contents;
-using Elvavex.Web.Attributes;
 using Elvavex.WebModules.Models;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations.Schema;

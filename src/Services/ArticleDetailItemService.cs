@@ -1,5 +1,4 @@
 using Elvavex.Config;
-using Elvavex.Data;
 using Elvavex.Helpers;
 using Elvavex.Web;
 using Elvavex.Web.Models;

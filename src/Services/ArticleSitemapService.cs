@@ -1,3 +1,4 @@
+using Elvavex.Contents;
 using Elvavex.Helpers;
 using Elvavex.Sites;
 using Elvavex.Web.Models;

@@ -17,7 +17,7 @@ public interface IStateService: IKeyService<string>
     /// <param name="content">Obsah</param>
     /// <param name="stateConfig">Konfigurace stavu</param>
     /// <returns>Stav provedení operace</returns>
-    Task<bool> SaveNew(ContentBase content, IStateConfig stateConfig);
+    Task<bool> SaveNew(ContentBase content, Configs.IStateConfig stateConfig);
     /// <summary>
     /// Odeslání e-mailů pro změnu stavu
     /// </summary>

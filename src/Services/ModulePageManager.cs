@@ -1,5 +1,4 @@
 using Elvavex.Config;
-using Elvavex.Data;
 using Elvavex.Helpers;
 using Elvavex.Persistency;
 using Elvavex.Sites;

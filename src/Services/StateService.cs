@@ -2,15 +2,11 @@ using Elvavex.Config;
 using Elvavex.Contents;
 using Elvavex.Helpers;
 using Elvavex.Sites;
-using Elvavex.Web.Attributes;
 using Elvavex.Web.Config;
 using Elvavex.Web.Helpers;
-using Elvavex.Web.Html;
-using Elvavex.Web.Models.Contents;
 using Elvavex.Web.Services;
 using Elvavex.Web.Services.DynamicPage;
 using Elvavex.WebModules.Configs;
-using Elvavex.WebModules.Enums;
 using System.Data;
 using System.Xml.Schema;
 

@@ -8,6 +8,7 @@ using Elvavex.WebModules.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using ParameterValue = Elvavex.WebModules.Models.ParameterValue;
 
 namespace Elvavex.WebModules.Components.Editors {
     /// <summary>
@@ -134,7 +135,7 @@ namespace Elvavex.WebModules.Components.Editors {
             // Items and the parameter list are loaded once on initialisation; until items is set,
             // the render shows the loading placeholder instead of the table.
             items = parameterService.GetItems(parentContent, Field);
-            parameters = parameterService.FiltrParameters(parentContent);
+            parameters = parameterService.FiltrParameters(parentContent, null);
         }
 
         IEnumerable<Parameter> getAddParameters() {

@@ -64,9 +64,9 @@ public partial class StateFieldEditor : EditableContentComponentBase
             {
                 await this.modalService.ShowConfirmAsync("Změna stavu", "Chcete zaslat e-maily pro stav?", async b =>
                 {
-                    // Mail is sent only when the third button is chosen; any other answer still
-                    // changes the state, just without mail.
-                    await this.stateService.ChangeState((ContentBase)this.Target, state, this.config.SiteName, b == ModalButtonType.Button3, true);
+                    // Mail is sent only when the answer is yes; any other answer still changes
+                    // the state, just without mail.
+                    await this.stateService.ChangeState((ContentBase)this.Target, state, this.config.SiteName, b == ModalButtonType.Yes, true);
                     return true;
                 });
             }

@@ -1,5 +1,6 @@
 using Elvavex.Web.Components.Editable;
 using Elvavex.Web.Services;
+using Elvavex.WebModules.Services;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,10 +1,7 @@
 using Blazor.IntersectionObserver;
 using Elvavex.Common;
-using Elvavex.Common.DependencyInjection;
 using Elvavex.Config;
 using Elvavex.Contents;
-using Elvavex.Context;
-using Elvavex.Extensions;
 using Elvavex.Persistency;
 using Elvavex.Services;
 using Elvavex.Web;
@@ -14,26 +11,18 @@ using Elvavex.Web.Services;
 using Elvavex.Web.Services.Editable;
 using Elvavex.Web.Services.Mvc;
 using Elvavex.Web.Services.Sitemap;
-using Elvavex.WebModules.Attributes;
 using Elvavex.WebModules.Components;
 using Elvavex.WebModules.Components.Editors;
 using Elvavex.WebModules.Configs;
-using Elvavex.WebModules.Constans;
-using Elvavex.WebModules.Contexts;
 using Elvavex.WebModules.Editables;
 using Elvavex.WebModules.Editables.Editors;
 using Elvavex.WebModules.Editables.Options;
 using Elvavex.WebModules.Helpers;
-using Elvavex.WebModules.Menus;
 using Elvavex.WebModules.Models;
 using Elvavex.WebModules.Services;
 using Elvavex.WebModules.Services.PageItemServices;
 using Elvavex.WebModules.UploadLibrary;
-using Elvavex.WebModules.UploadLibrary.Helpers;
 using Elvavex.WebModules.UploadLibrary.Interfaces;
-using Elvavex.WebModules.UploadLibrary.Services;
-using Elvavex.WebModules.Validators;
-using EventAggregator.Blazor;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using System.Text.Json;
@@ -57,6 +46,7 @@ public static class WebModulesHepler
         services.AddTransient<PageSelect>();
         services.AddTransient<LayoutSelect>();
 
+        services.AddTransient<ComponentContentService>();
         services.AddTransient<ContentComponentLookupOptions>();
 
         // Several custom editor controls share one interface, so consumers must resolve them as an
@@ -64,6 +54,7 @@ public static class WebModulesHepler
         services.AddTransient<ICustomEditableControl, EditableControlService<MenuTypeEditor>>();
         services.AddTransient<ICustomEditableControl, EditableControlService<StatesEditor>>();
         services.AddTransient<ICustomEditableControl, EditableControlService<StatesConfigEditor>>();
+        services.AddTransient<ICustomEditableControl, EditableControlService<ListOrderConfigItemsEditor>>();
 
         services.AddTransient<IEditable<MenuConfig>, ModuleConfigEditable<MenuConfig>>();
         services.AddTransient<IEditable<ArticleConfig>, ModuleConfigEditable<ArticleConfig>>();

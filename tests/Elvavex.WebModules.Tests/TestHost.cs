@@ -1,0 +1,38 @@
+using Elvavex.Helpers;
+using Elvavex.Sites;
+using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.DependencyInjection;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Elvavex.WebModules.Tests;
+
+/// <summary>
+/// The stand-in framework and the library's own start, on a fresh data folder with site "base".
+/// </summary>
+public sealed class TestHost : IDisposable
+{
+    public string Folder { get; } = Path.Combine(Path.GetTempPath(), "elvavex-tests", Guid.NewGuid().ToString("N"));
+    public string WebRoot => Path.Combine(Folder, "wwwroot");
+    public IServiceProvider Services { get; }
+
+    public TestHost(IServiceCollection? services = null, Func<IServiceCollection, IServiceProvider>? build = null)
+    {
+        Directory.CreateDirectory(WebRoot);
+        services ??= new ServiceCollection();
+        services.AddLogging();
+        services.AddElvavexFramework(Path.Combine(Folder, "data"), WebRoot);
+        services.AddElvavexWebModules();
+        Services = build?.Invoke(services) ?? services.BuildServiceProvider();
+        Elvavex.Environment.Services = Services;
+        new Site("base") { Repository = "base" }.Save();
+    }
+
+    public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
+
+    public void Dispose()
+    {
+        SqliteConnection.ClearAllPools();
+        try { Directory.Delete(Folder, true); } catch (IOException) { }
+    }
+}

@@ -89,8 +89,7 @@ public class DevForm : FormPostedContentBase<FormPosted>
             __builder2.OpenComponent<EditForm>(13);
             __builder2.AddComponentParameter(14, "Model", FormModel);
             __builder2.AddComponentParameter(15, "OnSubmit", EventCallback.Factory.Create<EditContext>(this, submit));
-            __builder2.AddComponentReferenceCapture(16, it => editForm = (EditForm)it);
-            __builder2.AddComponentParameter(17, "ChildContent", (RenderFragment<EditContext>)(context => __builder3 =>
+            __builder2.AddComponentParameter(16, "ChildContent", (RenderFragment<EditContext>)(context => __builder3 =>
             {
                 __builder3.AddContent(18, renderText("name", "form_name", "Jméno", FormModel.Name, v => FormModel.Name = v, () => FormModel.Name, "text"));
                 __builder3.AddContent(19, renderText("email", "form_email", "E-mail", FormModel.Email, v => FormModel.Email = v, () => FormModel.Email, "email"));
@@ -139,6 +138,7 @@ public class DevForm : FormPostedContentBase<FormPosted>
                 __builder3.CloseElement();
                 __builder3.CloseElement();
             }));
+            __builder2.AddComponentReferenceCapture(17, it => editForm = (EditForm)it);
             __builder2.CloseComponent();
         }
 

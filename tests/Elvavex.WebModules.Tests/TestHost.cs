@@ -36,3 +36,34 @@ public sealed class TestHost : IDisposable
         try { Directory.Delete(Folder, true); } catch (IOException) { }
     }
 }
+
+/// <summary>
+/// A bunit context on a <see cref="TestHost"/>: components render with site "base", the given
+/// URL and route values, as a visitor or as an administrator.
+/// </summary>
+public class ComponentHost : Bunit.BunitContext
+{
+    public TestHost Host { get; }
+
+    public ComponentHost(bool admin = false, string url = "http://localhost/", Dictionary<string, object>? routeValues = null)
+    {
+        JSInterop.Mode = Bunit.JSRuntimeMode.Loose;
+        this.AddBunitPersistentComponentState();
+        Host = new TestHost(Services, _ => Services);
+        var state = new Elvavex.Web.Services.FrontRequestState
+        {
+            Site = new Site("base").AsActual(),
+            RawUrl = url,
+            IsAdmin = admin,
+            IsSysadmin = admin
+        };
+        foreach (var value in routeValues ?? new()) state.RouteValues[value.Key] = value.Value;
+        Services.GetRequiredService<Elvavex.Web.Services.FrontRequestInfoService>().SetState(state);
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        Host.Dispose();
+    }
+}

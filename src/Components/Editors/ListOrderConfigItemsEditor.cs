@@ -125,8 +125,7 @@ public class ListOrderConfigItemsEditor : EditableContentComponentBase
             {
                 __builder2.OpenElement(11, "option");
                 __builder2.AddAttribute(12, "value", property);
-                __builder2.AddAttribute(13, "selected", property == order.Property);
-                __builder2.AddContent(14, property);
+                __builder2.AddContent(13, property);
                 __builder2.CloseElement();
             }
             __builder2.CloseElement();

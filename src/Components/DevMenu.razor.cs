@@ -26,7 +26,7 @@ namespace Elvavex.WebModules.Components
 
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
-            __builder.AddContent(0, this.RenderContent(menuModel, renderComponent(), null));
+            __builder.AddContent(0, renderComponent()(menuModel));
         }
 
         protected override async Task OnInitializedAsync()
@@ -34,7 +34,6 @@ namespace Elvavex.WebModules.Components
             using (var wr = withoutRender())
             {
                 await base.OnInitializedAsync();
-                CascadingMenu = false;
                 this.EditTitle = "Položka menu";
                 this.menuTitle = "Menu";
                 this.AllowList = true;

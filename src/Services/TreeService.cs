@@ -20,7 +20,7 @@ public class TreeService
 				: context.Set<Tree>().AsQueryable();
 
 			if (!string.IsNullOrEmpty(config.FolderName)) query = query.Where(it => it.FolderName == config.FolderName);
-			if (config.Orders.Any())
+			if (config.Orders?.Any() == true)
 				query = query.SortQuery(config.Orders);
 			// The path is built inside the using block, because GetTreePath may load parents
 			// lazily through AsActual.

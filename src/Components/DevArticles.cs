@@ -1,4 +1,5 @@
 using Elvavex.Contents;
+using Elvavex.Helpers;
 using Elvavex.Web.Components;
 using Elvavex.WebModules.Configs;
 using Elvavex.WebModules.EventBus;
@@ -88,7 +89,9 @@ public class DevArticles : FrontComponentContentBase<ArticleConfig, Article>
         if (message.Key != getFilterKey()) return;
 
         var update = currentFilter == null || message.IsChanged(currentFilter);
-        currentFilter = message;
+        // A copy is kept: DevArticlesFilter adopts the published message as its own filter and
+        // changes it in place when the month is picked.
+        currentFilter = ReflectionHelper.Clone(message);
 
         if (update)
             await Reload();

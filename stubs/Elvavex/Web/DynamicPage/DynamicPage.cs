@@ -129,9 +129,12 @@ namespace Elvavex.Web.Services.DynamicPage
             if (value == null) return null;
             if (type.IsInstanceOfType(value)) return value;
             var target = Nullable.GetUnderlyingType(type) ?? type;
-            if (value is JsonElement element) return element.Deserialize(type);
+            if (value is JsonElement element)
+                return target.IsArray && element.ValueKind == JsonValueKind.String ? convert(element.GetString(), type) : element.Deserialize(type);
             if (target == typeof(string)) return value is IEnumerable list and not string ? string.Join(",", list.Cast<object>()) : value.ToString();
             if (target.IsEnum) return Enum.Parse(target, value.ToString(), true);
+            // A list edited as one line of text ("a, b") holds its items separated by commas.
+            if (target.IsArray && value is string text) value = text.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             if (target.IsArray && value is IEnumerable items)
             {
                 var elementType = target.GetElementType();

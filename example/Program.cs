@@ -9,11 +9,15 @@ using Elvavex.Web.Services.Sitemap;
 using Elvavex.WebModules.Example;
 using Elvavex.WebModules.Example.Components;
 using Microsoft.AspNetCore.Components.Server.Circuits;
+using Microsoft.Extensions.FileProviders;
 
 var builder = WebApplication.CreateBuilder(args);
 var contentRoot = builder.Environment.ContentRootPath;
 var dataFolder = Path.Combine(contentRoot, builder.Configuration["Elvavex:DataFolder"] ?? "App_Data");
-var webRoot = builder.Environment.WebRootPath ?? Path.Combine(contentRoot, "wwwroot");
+// The files of the contents (uploaded photos, the gallery's zip) live in the data folder, not in the
+// example's own wwwroot; app.UseStaticFiles below serves them, also those uploaded while it runs.
+var webRoot = Path.Combine(dataFolder, "wwwroot");
+Directory.CreateDirectory(webRoot);
 
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 builder.Services.AddScoped<CircuitHandler, CircuitServicesHandler>();
@@ -27,9 +31,15 @@ var app = builder.Build();
 Elvavex.Environment.Services = app.Services;
 SiteSetup.CopySeed(Path.Combine(AppContext.BaseDirectory, "Seed"), dataFolder);
 SiteSetup.InitPageItems(app.Services);
+SiteSetup.CreateTreeViews(app.Services);
 
 // A page that answers 404 (HttpContextService.NotFound404) is rendered again as the site's "not found" page.
 app.UseStatusCodePagesWithReExecute("/not-found", createScopeForStatusCodePages: true);
+// The site is Czech (dates, month names of the article filter), whatever the machine's culture.
+app.UseRequestLocalization(new RequestLocalizationOptions().SetDefaultCulture("cs-CZ").AddSupportedCultures("cs-CZ").AddSupportedUICultures("cs-CZ"));
+// Before routing: once the pages' catch-all route has matched, static files would not be served.
+app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(webRoot) });
+app.UseRouting();
 app.UseAntiforgery();
 app.MapStaticAssets();
 

@@ -1,7 +1,9 @@
 using Elvavex.Config;
+using Elvavex.Contents;
 using Elvavex.Sites;
 using Elvavex.Web;
 using Elvavex.Web.Services.DynamicPage;
+using Microsoft.EntityFrameworkCore;
 
 namespace Elvavex.WebModules.Example;
 
@@ -43,6 +45,31 @@ public static class SiteSetup
                 }
                 if (serializer.Serialize(page) != before) pageManager.Save(page);
             }
+        }
+    }
+
+    /// <summary>
+    /// Makes the ViewTree view in each site's repository, as the CMS's database gets it from the
+    /// script of TreeContentBuilder: that script is SQL Server's, so here it is written for SQLite
+    /// (the category parent lookup reads the view).
+    /// </summary>
+    public static void CreateTreeViews(IServiceProvider services)
+    {
+        using var scope = services.CreateScope();
+        foreach (var repository in scope.ServiceProvider.GetRequiredService<ISiteManager>().AllSites()
+            .Select(it => it.Repository).Where(it => !string.IsNullOrEmpty(it)).Distinct())
+        {
+            using var db = RepositoryDbContext.Create(repository);
+            var name = repository.Replace("\"", "\"\"");
+            var sql = $"""
+                CREATE VIEW IF NOT EXISTS "{name}.ViewTree" AS WITH RECURSIVE CategoryParentTree AS (
+                  SELECT UUID AS RootUUID, UUID, Title AS TitlePath, IFNULL(ParentTreeUUID, '') AS ParentTreeUUID, FolderName FROM "{name}.Tree"
+                  UNION ALL
+                  SELECT st.RootUUID, rh.UUID, st.TitlePath || ' / ' || rh.Title, st.ParentTreeUUID, rh.FolderName
+                  FROM "{name}.Tree" rh INNER JOIN CategoryParentTree st ON rh.ParentTreeUUID = st.UUID)
+                SELECT * FROM CategoryParentTree
+                """;
+            db.Database.ExecuteSqlRaw(sql);
         }
     }
 }

@@ -43,6 +43,8 @@ public class DevForm : FormPostedContentBase<FormPosted>
         return editPersistable(Model, "Edit config", true);
     }
 
+    public override RenderFragment ComponentMenu(bool allowEditConfig, RenderFragment content) => base.ComponentMenu(true, content);
+
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.AddContent(0, RenderContent<FormPostedConfig>(Model, renderComponent(), null));

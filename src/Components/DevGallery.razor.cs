@@ -87,7 +87,7 @@ namespace Elvavex.WebModules.Components
         protected async Task deleteItems()
         {
 
-            await modalService.ShowConfirmAsync("Smazat galerii", "Opravdu chcete smazat celou galerii? Tato volba je navratná!",
+            await modalService.ShowConfirmAsync("Smazat galerii", "Opravdu chcete smazat celou galerii? Tato volba je nevratná!",
                  async b =>
                  {
                      if (b == ModalButtonType.Yes)
@@ -152,7 +152,7 @@ namespace Elvavex.WebModules.Components
             }
 
             if (!string.IsNullOrEmpty(url))
-                await jsRuntime.InvokeAsync<object>("open", url, "_blank");
+                await jsRuntime.InvokeVoidAsync("open", url, "_blank");
 
         }
 

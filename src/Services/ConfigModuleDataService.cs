@@ -27,7 +27,7 @@ public class ConfigModuleDataService
     }
 
     /// <summary>
-    /// Step order: customizeSet, then the parent-tree restriction, then sorting, then visibility,
+    /// Step order: customizeSet, then the config's folder, then the parent-tree restriction, then sorting, then visibility,
     /// then the caller filter. The caller filter runs last, so it sees the sorted, visible set.
     /// </summary>
     public virtual async Task<IQueryable<TContent>> GetData<TContent, TConfig>(
@@ -44,6 +44,10 @@ public class ConfigModuleDataService
         var set = ctx.Set<TContent>() as IQueryable<TContent>;
         if (customizeSet != null)
             set = customizeSet(ctx, set, false);
+        // A module reads only the content of its own folder.
+        var folderName = Config.FolderName;
+        if (!string.IsNullOrEmpty(folderName))
+            set = set.Where(it => it.FolderName == folderName);
 
         switch (Config)
         {

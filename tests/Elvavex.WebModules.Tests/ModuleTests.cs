@@ -57,11 +57,12 @@ public class ModuleTests : IDisposable
     }
 
     [Fact]
-    public async Task ConfigModuleDataService_sorts_by_the_config_orders_and_hides_invisible_items()
+    public async Task ConfigModuleDataService_reads_the_config_folder_sorted_by_its_orders_without_invisible_items()
     {
         var config = new GalleryConfig { SiteName = "base", ModuleKey = "g", RepositoryName = "base" };
         foreach (var (title, sequence, published) in new[] { ("c", 3, true), ("a", 1, true), ("hidden", 0, false), ("b", 2, true) })
             new GalleryImage { FolderName = config.FolderName, Title = title, Sequence = sequence, Published = published }.Save();
+        new GalleryImage { FolderName = "Galleries~other", Title = "other", Sequence = 0 }.Save();
 
         using var ctx = RepositoryDbContext.Create("base");
         var data = await host.Get<ConfigModuleDataService>().GetData<GalleryImage, GalleryConfig>(config, ctx);

@@ -3,8 +3,6 @@ namespace Elvavex.Common;
 
 public interface IKeyService<TKey>
 {
-    TKey _DependencyKey { get; }
-
     /// <summary>The higher one wins when several services answer the same key.</summary>
     int Priority { get; }
 

@@ -59,12 +59,10 @@ public class FieldsVersionUpgrade
 {
     public FieldsVersionUpgrade(bool addMissingFields, int fromVersion, int toVersion)
     {
-        AddMissingFields = addMissingFields;
         FromVersion = fromVersion;
         ToVersion = toVersion;
     }
 
-    public bool AddMissingFields { get; }
     public int FromVersion { get; }
     public int ToVersion { get; }
 }

@@ -220,15 +220,13 @@ public static class EfCoreHelper
         return Expression.Lambda<Func<T, bool>>(body, selector.Parameters);
     }
 
-    /// <summary>Joins two predicates with AND or OR over one parameter.</summary>
+    /// <summary>Joins two predicates with AND over one parameter.</summary>
     public static Expression<Func<T, bool>> AddBooleanExpression<T>(this Expression<Func<T, bool>> left, Expression<Func<T, bool>> right, ExpressionBooleanOperation operation)
     {
         if (left == null) return right;
         if (right == null) return left;
         var rightBody = new ParameterReplacer(right.Parameters[0], left.Parameters[0]).Visit(right.Body);
-        var body = operation == ExpressionBooleanOperation.Or
-            ? Expression.OrElse(left.Body, rightBody)
-            : Expression.AndAlso(left.Body, rightBody);
+        var body = Expression.AndAlso(left.Body, rightBody);
         return Expression.Lambda<Func<T, bool>>(body, left.Parameters);
     }
 
@@ -245,8 +243,7 @@ public static class EfCoreHelper
 
 public enum ExpressionBooleanOperation
 {
-    And,
-    Or
+    And
 }
 
 public static class ModelHelper

@@ -51,6 +51,4 @@ public class ImageTag
         html.Append(" loading=\"lazy\">");
         return new MarkupString(html.ToString());
     }
-
-    public override string ToString() => Render().Value;
 }

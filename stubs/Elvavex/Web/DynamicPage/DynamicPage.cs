@@ -36,8 +36,6 @@ namespace Elvavex.Web.Services.DynamicPage
         /// <summary>Sets up an item placed on the page (fills its default parameters); the caller saves the page.</summary>
         void Init(Page page, DynamicPageItem item);
 
-        bool IsEditable(DynamicPageItem item, IPrincipal user);
-
         /// <summary>The item's component with the item's parameters.</summary>
         RenderFragment Render(DynamicPageItem item);
     }
@@ -45,8 +43,6 @@ namespace Elvavex.Web.Services.DynamicPage
     public class PageItemParameter
     {
         public string Name { get; set; }
-        public string Title { get; set; }
-        public EditFieldType FieldType { get; set; }
         public object DefaultValue { get; set; }
     }
 
@@ -58,17 +54,12 @@ namespace Elvavex.Web.Services.DynamicPage
         /// <summary>The item being set up by <see cref="Init"/>.</summary>
         protected DynamicPageItem currentItem;
 
-        protected Page currentPage;
-
         public abstract string _DependencyKey { get; }
-
-        /// <summary>The parameters an item of this type has, with their default values.</summary>
-        public IReadOnlyList<PageItemParameter> DefaultParameters => defaultParameters;
 
         protected void AddDefaultParameter(string name, string title, EditFieldType fieldType, object defaultValue)
         {
             defaultParameters.RemoveAll(it => it.Name == name);
-            defaultParameters.Add(new PageItemParameter { Name = name, Title = title, FieldType = fieldType, DefaultValue = defaultValue });
+            defaultParameters.Add(new PageItemParameter { Name = name, DefaultValue = defaultValue });
         }
 
         /// <summary>Sets the parameter of the item being set up when it has no value (null or empty text).</summary>
@@ -85,7 +76,6 @@ namespace Elvavex.Web.Services.DynamicPage
         public virtual void Init(Page page, DynamicPageItem item)
         {
             ArgumentNullException.ThrowIfNull(item);
-            currentPage = page;
             currentItem = item;
             item.Page = page;
             item.Parameters ??= new();
@@ -156,22 +146,12 @@ namespace Elvavex.Web.Services.DynamicPage
 
         /// <summary>Whether the type may be added in the context (the item being added); null: always.</summary>
         public Func<EditableContext, bool> Condition { get; init; }
-
-        public bool IsAllowed(EditableContext context) => Visible && (Condition?.Invoke(context) ?? true);
     }
 
     /// <summary>The page item types that can be added to pages.</summary>
     public class DynamicPageItemEditable
     {
         private static readonly List<DynamicPageType> pageTypes = new();
-
-        public static IReadOnlyList<DynamicPageType> PageTypes
-        {
-            get
-            {
-                lock (pageTypes) return pageTypes.ToList();
-            }
-        }
 
         /// <summary>Adds (or replaces) the item type <paramref name="key"/>.</summary>
         public static void AddPageType(string key, string title, bool visible, Func<EditableContext, bool> condition)

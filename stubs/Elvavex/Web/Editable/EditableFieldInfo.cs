@@ -72,12 +72,6 @@ public class EditableFieldInfo
 
     internal Func<object, EditableFieldInfo, string, IEnumerable<FieldSelectItem>> SelectItems { get; private set; }
 
-    internal int? GridOrder { get; private set; }
-
-    internal Delegate GridDataProvider { get; private set; }
-
-    internal bool GridSortable { get; private set; } = true;
-
     public EditableFieldInfo WithTitle(string title, string description = null)
     {
         Title = title;
@@ -191,15 +185,11 @@ public class EditableFieldInfo
     /// </summary>
     public EditableFieldInfo WithGrid(int order, bool sortable = true)
     {
-        GridOrder = order;
-        GridSortable = sortable;
         return this;
     }
 
     public EditableFieldInfo WithGrid<T>(int order, Func<T, object> dataProvider, bool sortable = true)
     {
-        WithGrid(order, sortable);
-        GridDataProvider = dataProvider;
         return this;
     }
 

@@ -114,8 +114,6 @@ namespace Elvavex.Web.Services
 
         /// <summary>The message of the recorded 404, or null when none was recorded.</summary>
         public string NotFoundMessage => GetContext()?.Items[NotFoundKey] as string ?? notFoundMessage;
-
-        public bool IsNotFound => NotFoundMessage != null;
     }
 
     public class NavigationItem
@@ -124,7 +122,6 @@ namespace Elvavex.Web.Services
         public string Title { get; set; }
         public string Url { get; set; }
         public int Level { get; set; }
-        public string Type { get; set; }
     }
 
     /// <summary>Scoped: the breadcrumbs of the page, added by the modules while they initialize.</summary>
@@ -150,7 +147,7 @@ namespace Elvavex.Web.Services
             lock (items)
             {
                 var index = uuid == null ? -1 : items.FindIndex(it => it.UUID == uuid);
-                var item = new NavigationItem { UUID = uuid, Title = title, Url = url, Level = level, Type = type };
+                var item = new NavigationItem { UUID = uuid, Title = title, Url = url, Level = level };
                 if (index >= 0) items[index] = item;
                 else items.Add(item);
             }
@@ -159,7 +156,7 @@ namespace Elvavex.Web.Services
         }
     }
 
-    /// <summary>Scoped: the page head (title, description, image) that modules set for the page.</summary>
+    /// <summary>Scoped: the page head (title, description) that modules set for the page.</summary>
     public class FrontHtmlService
     {
         private readonly IServiceProvider services;
@@ -172,8 +169,6 @@ namespace Elvavex.Web.Services
         public string Title { get; private set; }
 
         public string Description { get; private set; }
-
-        public string Image { get; private set; }
 
         /// <summary>Raised when the head values change, so the host's head component can render again.</summary>
         public event Action Changed;
@@ -191,7 +186,6 @@ namespace Elvavex.Web.Services
                 var title = seo.GetTitle(model);
                 Title = string.IsNullOrEmpty(title) ? site?.Name : title;
                 Description = seo.GetDescription(model);
-                Image = seo.GetImage(model);
                 Changed?.Invoke();
             }
             return Task.CompletedTask;
@@ -230,12 +224,11 @@ namespace Elvavex.Web.Models.Mvc
 
 namespace Elvavex.Web.Services.Mvc
 {
-    /// <summary>Gives the page title, description and image of a model.</summary>
+    /// <summary>Gives the page title and description of a model.</summary>
     public interface ISeoModelService<T>
     {
         string GetTitle(T model);
         string GetDescription(T model);
-        string GetImage(T model);
     }
 
     public class SeoModelService<T> : ISeoModelService<T>
@@ -243,13 +236,11 @@ namespace Elvavex.Web.Services.Mvc
         private const int MaxDescriptionLength = 160;
         private readonly Func<T, string> title;
         private readonly Func<T, string> description;
-        private readonly Func<T, string> image;
 
         public SeoModelService(Func<T, string> title, Func<T, string> description, Func<T, string> image)
         {
             this.title = title;
             this.description = description;
-            this.image = image;
         }
 
         public string GetTitle(T model) => title?.Invoke(model);
@@ -265,7 +256,5 @@ namespace Elvavex.Web.Services.Mvc
             var cut = text.LastIndexOf(' ', MaxDescriptionLength);
             return text[..(cut > 0 ? cut : MaxDescriptionLength)] + "…";
         }
-
-        public string GetImage(T model) => image?.Invoke(model);
     }
 }

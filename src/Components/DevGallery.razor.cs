@@ -51,6 +51,14 @@ namespace Elvavex.WebModules.Components
             // add settings.
             AllowList = false;
             AllowAdd = false;
+            // A gallery under a parent content (an article's detail) lists only that content's
+            // photos, the parent that the upload stamps on them.
+            CustomDataFilter = (ctx, q) =>
+            {
+                if (string.IsNullOrEmpty(Config.ParentConfig) && ParentUUID == null) return q;
+                var parentUUID = ParentUUID ?? moduleManager.GetParentContentUUID(Config.ParentConfig);
+                return q.Where(it => it.ParentUUID == parentUUID);
+            };
 
             await base.OnInitializedAsync();
         }

@@ -96,6 +96,14 @@ public class DevTree : FrontComponentContentBase<TreeConfig,Tree>, IDevComponent
 		}
 	}
 
+	protected override Task reloadData(bool invokeStateChanged = true)
+	{
+		// After an add, edit or delete the child lists are read again.
+		lock (subitemsCache)
+			subitemsCache.Clear();
+		return base.reloadData(invokeStateChanged);
+	}
+
 	protected override async Task persistDataInPrerender()
 	{
 		// Persists every cached list; lists that fail to serialize are skipped so the rest still

@@ -223,19 +223,20 @@ public class AdminJobTests
     }
 
     [Fact]
-    public async Task Deleting_a_document_removes_its_file_and_then_empty_folder()
+    public void Deleting_a_document_removes_its_file_and_then_empty_folder()
     {
         using var admin = new Admin();
         var folder = Directory.CreateDirectory(Path.Combine(admin.Ctx.Host.WebRoot, "docs", "a")).FullName;
         File.WriteAllText(Path.Combine(folder, "a.pdf"), "%PDF");
         File.WriteAllText(Path.Combine(folder, "b.pdf"), "%PDF");
-        var a = new Document { FileName = Path.Combine(folder, "a.pdf") };
-        var b = new Document { FileName = Path.Combine(folder, "b.pdf") };
-        var editable = admin.Ctx.Services.GetRequiredService<EditableService>().GetEditable(a);
+        var a = new Document { Repository = "base", FileName = Path.Combine(folder, "a.pdf") };
+        var b = new Document { Repository = "base", FileName = Path.Combine(folder, "b.pdf") };
+        a.Save(); b.Save();
 
-        await editable.OnEvent(new EditableEventArgs(EditState.Deleted, new EditableContext(a, null)));
+        // deleted as the item's delete button does, the editable's own step runs
+        a.Delete();
         Assert.Equal(new[] { "b.pdf" }, Directory.GetFiles(folder).Select(Path.GetFileName));
-        await editable.OnEvent(new EditableEventArgs(EditState.Deleted, new EditableContext(b, null)));
+        b.Delete();
         Assert.False(Directory.Exists(folder));
     }
 
@@ -243,20 +244,11 @@ public class AdminJobTests
     public void Category_parent_lookup_offers_no_category_of_its_own_subtree_and_a_title_is_required()
     {
         using var admin = new Admin();
-        // the view of TreeContentBuilder's SQL Server script, in SQLite
-        using (var db = RepositoryDbContext.Create("base"))
-            db.Database.ExecuteSqlRaw("""
-                CREATE VIEW "base.ViewTree" AS WITH RECURSIVE CategoryParentTree AS (
-                  SELECT UUID AS RootUUID, UUID, Title AS TitlePath, IFNULL(ParentTreeUUID, '') AS ParentTreeUUID, FolderName FROM "base.Tree"
-                  UNION ALL
-                  SELECT st.RootUUID, rh.UUID, st.TitlePath || ' / ' || rh.Title, st.ParentTreeUUID, rh.FolderName
-                  FROM "base.Tree" rh INNER JOIN CategoryParentTree st ON rh.ParentTreeUUID = st.UUID)
-                SELECT * FROM CategoryParentTree
-                """);
         var root = new Tree { Title = "Root" }; root.Save();
         var child = new Tree { Title = "Child", ParentTreeUUID = root.UUID }; child.Save();
         new Tree { Title = "Grandchild", ParentTreeUUID = child.UUID }.Save();
         var other = new Tree { Title = "Other" }; other.Save();
+        Example.SiteSetup.CreateTreeViews(admin.Ctx.Services);
 
         admin.Edit(child);
         var offered = admin.Field("ParentTreeUUID").QuerySelectorAll("option").Select(it => it.TextContent).ToArray();

@@ -156,15 +156,22 @@ public class FrontJobTests
     static string[] nodes(IRenderedComponent<DevTree> tree) => tree.FindAll("li > a > span").Select(it => it.TextContent).ToArray();
 
     [Fact]
-    public void Tree_expands_the_path_to_the_current_category_and_links_details()
+    public void Tree_expands_the_path_to_the_current_category_links_details_and_shows_a_new_one_at_once()
     {
-        using var ctx = new ComponentHost(routeValues: new() { ["UserKey"] = "child" });
+        using var ctx = new ComponentHost(admin: true, routeValues: new() { ["UserKey"] = "child" });
         trees(ctx);
+        Example.SiteSetup.CreateTreeViews(ctx.Services);
+        var modal = ctx.Render<ModalHost>();
         var tree = ctx.Render<DevTree>(p => p.Add(it => it.ModuleKey, "cats"));
         Assert.Equal(new[] { "Root", "Child", "Grandchild", "Other" }, nodes(tree));
         Assert.Equal("/tree/grandchild", tree.Find("ul.tree > li > ul.subtree > li > ul.subtree > li > a").GetAttribute("href"));
         Assert.Contains("expanded", tree.Find("li.tree-root").ClassName);
         Assert.Contains("current", tree.Find("li.tree-child").ClassName);
+
+        tree.Find(".component-menu component-button.add").Click();
+        modal.Find(".editable-field-title input").Change("Sibling");
+        modal.Find(".modal-footer .btn-primary").Click();
+        Assert.Equal(new[] { "Root", "Child", "Grandchild", "Sibling", "Other" }, nodes(tree));
     }
 
     [Fact]
@@ -347,6 +354,13 @@ public class FrontJobTests
         var photo = Assert.Single(all<GalleryImage>());
         Assert.Equal(alpha.UUID, photo.ParentUUID);
         Assert.Contains(photo.Image, page.Find(".gallery-items").InnerHtml);
+
+        // another article's page shows none of them
+        article(config, "Beta", new DateTime(2024, 3, 2));
+        state(ctx).RouteValues["UserKey"] = "beta";
+        (page, _) = detailPage(ctx, list);
+        Assert.Contains("empty-list", page.Markup);
+        Assert.DoesNotContain(photo.Image, page.Markup);
     }
 
     [Fact]

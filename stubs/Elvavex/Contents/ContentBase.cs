@@ -3,6 +3,8 @@ using System.Globalization;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using Elvavex.Web.Models;
+using Elvavex.Web.Services;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Elvavex.Contents;
@@ -77,11 +79,16 @@ public abstract class ContentBase
         ctx.Save(this);
     }
 
-    /// <summary>Deletes the item, its category links and the files stored for it by SetFile.</summary>
+    /// <summary>
+    /// Deletes the item, its category links and the files stored for it by SetFile, then raises the
+    /// delete event on the item's editable, so the editable's own step runs.
+    /// </summary>
     public void Delete()
     {
-        using var ctx = RepositoryDbContext.Create(requireRepository());
-        ctx.DeleteContent(this);
+        using (var ctx = RepositoryDbContext.Create(requireRepository()))
+            ctx.DeleteContent(this);
+        var editable = Environment.GetService<EditableService>(required: false)?.GetEditable(this);
+        editable?.OnEvent(new EditableEventArgs(EditState.Deleted, new EditableContext(this, null, false))).GetAwaiter().GetResult();
     }
 
     /// <summary>A new item of <typeparamref name="T"/>: the registered service when there is one.</summary>

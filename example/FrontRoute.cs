@@ -9,12 +9,15 @@ public enum FrontView
     Page,
     TreeDetail,
     Search,
+    FormPosts,
+    Products,
     NotFound,
 }
 
 /// <summary>
 /// The CMS's routing: "/tree/{UserKey}", "/vysledky-hledani/{Term}", else the page whose URL fits
-/// the path ("#{Name}" parts of a route take the path's part as route value "Name").
+/// the path ("#{Name}" parts of a route take the path's part as route value "Name"). The
+/// administrator also has "/admin/forms/{ModuleKey}" (a form's posts) and "/admin/products".
 /// </summary>
 public class FrontRoute
 {
@@ -24,9 +27,13 @@ public class FrontRoute
 
     public Dictionary<string, object> RouteValues { get; private init; } = new(StringComparer.OrdinalIgnoreCase);
 
-    public static FrontRoute Resolve(string path, IEnumerable<Page> pages)
+    public static FrontRoute Resolve(string path, IEnumerable<Page> pages, bool admin = false)
     {
         var parts = split(path).Select(Uri.UnescapeDataString).ToArray();
+        if (admin && parts.Length == 3 && parts[0] == "admin" && parts[1] == "forms")
+            return new FrontRoute { View = FrontView.FormPosts, RouteValues = { ["ModuleKey"] = parts[2] } };
+        if (admin && parts.Length == 2 && parts[0] == "admin" && parts[1] == "products")
+            return new FrontRoute { View = FrontView.Products };
         if (parts.Length == 2 && parts[0] == "tree")
             return new FrontRoute { View = FrontView.TreeDetail, RouteValues = { ["UserKey"] = parts[1] } };
         if (parts.Length == 2 && parts[0] == "vysledky-hledani")

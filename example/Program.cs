@@ -26,10 +26,12 @@ builder.Services.AddSingleton(new HostSettings("base",
     builder.Configuration.GetValue("Elvavex:SysAdmin", false)));
 builder.Services.AddElvavexFramework(dataFolder, webRoot);
 builder.Services.AddElvavexWebModules();
+builder.Services.AddSiteContents();
 
 var app = builder.Build();
 Elvavex.Environment.Services = app.Services;
 SiteSetup.CopySeed(Path.Combine(AppContext.BaseDirectory, "Seed"), dataFolder);
+SiteSetup.SeedMenu(Path.Combine(AppContext.BaseDirectory, "Seed", "base", "MainMenu.json"));
 SiteSetup.InitPageItems(app.Services);
 SiteSetup.CreateTreeViews(app.Services);
 

@@ -3,6 +3,10 @@ using Elvavex.Contents;
 using Elvavex.Sites;
 using Elvavex.Web;
 using Elvavex.Web.Services.DynamicPage;
+using System.Text.Json;
+using Elvavex.Web.Extensions;
+using Elvavex.WebModules.Example.Contents;
+using Elvavex.WebModules.Models;
 using Microsoft.EntityFrameworkCore;
 
 namespace Elvavex.WebModules.Example;
@@ -10,6 +14,10 @@ namespace Elvavex.WebModules.Example;
 /// <summary>The CMS's part at start: seed data, and set-up of page items not set up yet.</summary>
 public static class SiteSetup
 {
+    /// <summary>The site's own content types with their editables, registered as a CMS site registers them.</summary>
+    public static IServiceCollection AddSiteContents(this IServiceCollection services)
+        => services.AddContentWithEditable<Product, ProductEditable>();
+
     /// <summary>Copies each file of the seed folder that the data folder does not hold yet.</summary>
     public static void CopySeed(string seedFolder, string dataFolder)
     {
@@ -46,6 +54,18 @@ public static class SiteSetup
                 if (serializer.Serialize(page) != before) pageManager.Save(page);
             }
         }
+    }
+
+    /// <summary>
+    /// Saves the menu items of the file (a JSON array of Menu items, as the CMS admin would have saved
+    /// them) when their menu folder holds no item yet.
+    /// </summary>
+    public static void SeedMenu(string file)
+    {
+        var items = JsonSerializer.Deserialize<Menu[]>(File.ReadAllText(file));
+        using (var db = RepositoryDbContext.Create(items[0].Repository))
+            if (db.Set<Menu>().Any(it => it.FolderName == items[0].FolderName)) return;
+        foreach (var item in items) item.Save();
     }
 
     /// <summary>

@@ -19,6 +19,7 @@ using Elvavex.WebModules.Helpers;
 using Elvavex.WebModules.Models;
 using Elvavex.WebModules.Services;
 using Microsoft.AspNetCore.Components;
+using Elvavex.WebModules.Example.Contents;
 using ParameterValue = Elvavex.WebModules.Models.ParameterValue;
 using IStateConfig = Elvavex.WebModules.Configs.IStateConfig;
 using Microsoft.AspNetCore.Http;
@@ -312,12 +313,6 @@ namespace Elvavex.WebModules.Tests
         public string MultiCategoryKey { get; set; }
         public string WithParent { get; set; }
         public int? MaximumLevel { get; set; }
-    }
-
-    /// <summary>A host's content holding parameter values (no content of the library does).</summary>
-    public class Product() : ContentBase("Product")
-    {
-        public List<ParameterValue> Parameters { get; set; }
     }
 
     /// <summary>A per-schema override of FormPosted that takes every step over.</summary>

@@ -45,10 +45,11 @@ public class ComponentHost : Bunit.BunitContext
 {
     public TestHost Host { get; }
 
-    public ComponentHost(bool admin = false, string url = "http://localhost/", Dictionary<string, object>? routeValues = null)
+    public ComponentHost(bool admin = false, string url = "http://localhost/", Dictionary<string, object>? routeValues = null, Action<IServiceCollection>? services = null)
     {
         JSInterop.Mode = Bunit.JSRuntimeMode.Loose;
         this.AddBunitPersistentComponentState();
+        services?.Invoke(Services);
         Host = new TestHost(Services, _ => Services);
         var state = new Elvavex.Web.Services.FrontRequestState
         {

@@ -36,7 +36,6 @@ public class AdminJobTests
         public IElement Field(string name) => Top.QuerySelector(".editable-field-" + name.ToLowerInvariant())!;
     }
 
-    static string[] Mails() => Directory.Exists(MessageService.PickupFolder) ? Directory.GetFiles(MessageService.PickupFolder) : [];
 
     [Fact]
     public async Task Workflow_states_are_set_up_in_dialogs_and_a_posted_form_changes_state_with_mails()
@@ -79,13 +78,13 @@ public class AdminJobTests
         var posted = new FormPosted { Name = "Jan" };
         await admin.Modals.InvokeAsync(() => admin.Ctx.Services.GetRequiredService<StateService>().SaveNew(posted, states));
         Assert.Equal("New", new FormPosted { UUID = posted.UUID }.AsActual()?.State);
-        Assert.Empty(Mails());
+        Assert.Empty(TestHost.Mails());
         admin.Edit(posted, "contact");
         admin.Field("State").QuerySelector("select")!.Change("Done");
         Assert.Contains("Chcete zaslat e-maily pro stav?", admin.Top.TextContent);
         admin.Press("Ano");
         Assert.Equal("Done", new FormPosted { UUID = posted.UUID }.AsActual()?.State);
-        Assert.Single(Mails());
+        Assert.Single(TestHost.Mails());
     }
 
     [Fact]
@@ -122,7 +121,7 @@ public class AdminJobTests
         admin.Field("State").QuerySelector("select")!.Change("done");
         admin.Press("Ne");
         Assert.Equal("done", posted.AsActual().State);
-        Assert.Empty(Mails());
+        Assert.Empty(TestHost.Mails());
     }
 
     [Fact]

@@ -34,11 +34,6 @@ public class ExampleTests
     static Page page(ComponentHost ctx, string name)
         => ctx.Services.GetRequiredService<IPageManager>().AllPages(new Site("base").AsActual()).Single(it => it.FullName == name);
 
-    static RenderFragment item(ComponentHost ctx, DynamicPageItem item)
-        => ctx.Services.GetServices<IPageItemKeyService>().Single(it => it._DependencyKey == item.TypeName).Render(item);
-
-    static string[] mails() => Directory.Exists(MessageService.PickupFolder) ? Directory.GetFiles(MessageService.PickupFolder).Select(File.ReadAllText).ToArray() : [];
-
     static void pick<T>(IRenderedComponent<T> cut, string select, string option) where T : IComponent
         => cut.Find(select).Change(cut.FindAll(select + " option").Single(it => it.TextContent == option).GetAttribute("value"));
 
@@ -58,7 +53,7 @@ public class ExampleTests
         Assert.Equal(new[] { "ArticleDetail", "Gallery" }, detail.DynamicItems.Select(it => it.TypeName));
 
         new Article { FolderName = config.FolderName, Title = "První článek", Perex = "Úvod", Date = DateTime.Now.AddDays(-1), ExposeDate = DateTime.Now.AddDays(-1) }.Save();
-        var cut = ctx.Render(item(ctx, articles));
+        var cut = ctx.Render(FrontJobTests.fragment(ctx, articles));
         Assert.Contains("První článek", cut.Markup);
         Assert.Contains("/clanky/prvni-clanek", cut.Markup);
     }
@@ -83,11 +78,11 @@ public class ExampleTests
         using var ctx = new ComponentHost(url: "http://localhost/kontakt");
         start(ctx);
 
-        var form = ctx.Render(item(ctx, page(ctx, "kontakt").DynamicItems.Single(it => it.TypeName == "Form")));
+        var form = ctx.Render(FrontJobTests.fragment(ctx, page(ctx, "kontakt").DynamicItems.Single(it => it.TypeName == "Form")));
         form.Find(".form-name input").Change("Jan");
         form.Find(".form-phone input").Change("601 123 456");
         form.Find("form").Submit();
-        Assert.Contains("To: info@example.test", Assert.Single(mails()));
+        Assert.Contains("To: info@example.test", Assert.Single(TestHost.Mails()));
     }
 
     [Fact]
@@ -110,7 +105,7 @@ public class ExampleTests
         admin.Find(".editable-field-state select").Change("Done");
         admin.FindAll(".modal-footer button").Single(it => it.TextContent == "Ano").Click();
         Assert.Equal("Done", eva.AsActual().State);
-        Assert.Single(mails());
+        Assert.Single(TestHost.Mails());
         admin.FindAll(".modal-footer button").Single(it => it.TextContent == "Uložit").Click();
         Assert.Equal("Done", admin.Find(".admin-list td.state").TextContent);
 

@@ -231,7 +231,7 @@ public class FrontJobTests
         return article;
     }
 
-    static RenderFragment fragment(ComponentHost ctx, DynamicPageItem item)
+    internal static RenderFragment fragment(ComponentHost ctx, DynamicPageItem item)
         => ctx.Services.GetServices<IPageItemKeyService>().First(it => it._DependencyKey == item.TypeName).Render(item);
 
     static Rendered render(ComponentHost ctx, DynamicPageItem item) => ctx.Render(fragment(ctx, item));
@@ -494,7 +494,6 @@ public class FrontJobTests
         form.Find("form").Submit();
     }
 
-    static string[] mails() => Directory.Exists(MessageService.PickupFolder) ? Directory.GetFiles(MessageService.PickupFolder).Select(File.ReadAllText).ToArray() : [];
 
     [Fact]
     public void Form_item_saves_the_post_mails_it_and_shows_the_message()
@@ -506,7 +505,7 @@ public class FrontJobTests
         post(form, "Jan", "601 123 456");
         var saved = Assert.Single(all<FormPosted>());
         Assert.Equal(("Jan", "601 123 456", "Form~contact", "http://localhost/contact"), (saved.Name, saved.Phone, saved.FolderName, saved.Url));
-        var mail = Assert.Single(mails());
+        var mail = Assert.Single(TestHost.Mails());
         Assert.Contains("To: shop@example.com", mail);
         Assert.Contains("Subject: Form Jan", mail);
         Assert.EndsWith(Convert.ToBase64String("Phone 601 123 456"u8.ToArray()), mail.Trim());
@@ -528,7 +527,7 @@ public class FrontJobTests
 
         post(form, "Jan", "+420 601123456");
         Assert.Equal("New", Assert.Single(all<FormPosted>()).State);
-        Assert.Contains("Subject: New Jan", Assert.Single(mails()));
+        Assert.Contains("Subject: New Jan", Assert.Single(TestHost.Mails()));
         form.WaitForAssertion(() => Assert.Equal("http://localhost/diky", get<NavigationManager>(ctx).Uri));
     }
 }

@@ -30,6 +30,10 @@ public sealed class TestHost : IDisposable
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
 
+    /// <summary>The texts of the mails written to the pickup folder.</summary>
+    public static string[] Mails() => Directory.Exists(Elvavex.Web.Services.MessageService.PickupFolder)
+        ? Directory.GetFiles(Elvavex.Web.Services.MessageService.PickupFolder).Select(File.ReadAllText).ToArray() : [];
+
     public void Dispose()
     {
         SqliteConnection.ClearAllPools();

@@ -21,6 +21,7 @@ namespace Elvavex.WebModules.Components
     {
         protected ArticleFilterEvent? currentFilter = null;
         protected bool filterVisible = false;
+        protected bool restoredFilterPublished = false;
 
         [Inject]
         ArticleService articleService { get; set; } = default!;
@@ -56,11 +57,14 @@ namespace Elvavex.WebModules.Components
         {
             await base.OnAfterRenderAsync(firstRender);
 
-            // The restored filter is announced only after the first render, once, so listeners on
-            // the page receive the persisted state after this component has subscribed and
-            // rendered.
-            if (firstRender && currentFilter != null)
+            // The restored filter is announced once, after the first render that has it (the stored
+            // filter may load after the first render), so listeners on the page receive the
+            // persisted state after this component has subscribed and rendered.
+            if (!restoredFilterPublished && currentFilter != null)
+            {
+                restoredFilterPublished = true;
                 await eventBus.PublishAsync(ReflectionHelper.Clone(currentFilter));
+            }
         }
 
         protected async override Task<PagedList<Article>> getData(Func<RepositoryDbContext, IQueryable<Article>, IQueryable<Article>>? filter = null, bool? filterVisibility = null, int? pageIndex = null)

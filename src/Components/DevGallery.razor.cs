@@ -117,7 +117,8 @@ namespace Elvavex.WebModules.Components
             var progress = await modalService.ShowProgressAsync("Vytvářím archiv...");
             await progress.Init(-1, 0);
 
-            string url = "/tmp/download.zip";
+            // Each download gets its own folder, so downloads running at once never share a file.
+            string url = $"/tmp/{Guid.NewGuid():N}/download.zip";
 
             try
             {

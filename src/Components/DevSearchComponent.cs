@@ -55,16 +55,15 @@ public class DevSearchComponent<TItem> : FrontComponentBase where TItem : Conten
                 {
                     if (searchTerm == null) searchTerm = "";
 
-                    // při prvním resultu nebo načtení z keyupu
-                    bool changed = results == null;
+                    // Suggestions shown before are cleared from the page by a new render.
+                    bool changed = results != null;
 
                     // At least four characters are needed; shorter terms clear the suggestions.
                     // Admins also search unpublished content.
                     if (searchTerm.Length > 3) results = searchService.Search<TItem>(searchTerm, AutocompleteSearchConfigKey, 0, null, "base",!isAdmin);
                     else results = null;
 
-                    // Re-renders when there are results, or when earlier results are cleared after
-                    // the very first run.
+                    // Re-renders when there are results, or when earlier results are cleared.
                     if (changed || results != null)
                     {
                         await InvokeAsync(StateHasChanged);
@@ -150,12 +149,14 @@ public class DevSearchComponent<TItem> : FrontComponentBase where TItem : Conten
         builder.AddAttribute(14, "onkeyup", EventCallback.Factory.Create<KeyboardEventArgs>(this, keyUp));
         builder.CloseElement();
 
-        // The suggestion list is rendered only when there is at least one result.
-        if (itemConfig != null && (results?.Any() ?? false))
+        // The suggestion list is rendered only when there is at least one result. The timer may
+        // replace results meanwhile, so the render reads them once.
+        var shownResults = results;
+        if (itemConfig != null && (shownResults?.Any() ?? false))
         {
             builder.OpenElement(15, "div");
             builder.AddAttribute(16, "class", "search-autocomplete");
-            foreach (var item in results)
+            foreach (var item in shownResults)
             {
                 builder.OpenElement(17, "div");
                 builder.AddAttribute(18, "class", "search-result");
@@ -187,5 +188,11 @@ public class DevSearchComponent<TItem> : FrontComponentBase where TItem : Conten
         builder.AddAttribute(31, "class", "search-ico");
         builder.AddAttribute(32, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, toggleSearchClass));
         builder.CloseElement();
+    }
+
+    public override void Dispose()
+    {
+        keyTimer?.Dispose();
+        base.Dispose();
     }
 }

@@ -245,7 +245,7 @@ public partial class FrontComponentContentBase<TConfig, TContent> : FrontCompone
 
     protected virtual Task navigateTo(string url)
     {
-        if (url != "#")
+        if (url != "#" && !url.StartsWith("javascript:"))
         {
             navigationManager.NavigateTo(url, forceLoad: true);
         }
@@ -344,8 +344,8 @@ public partial class FrontComponentContentBase<TConfig, TContent> : FrontCompone
         var dummy = ContentBase.Create<TContent>();
         var editable = editableService.GetEditable(dummy);
 
-        // The context is built again after CreateNew, because the editable may swap the dummy for
-        // a new instance.
+        // The context is built again after CreateNew and initNewItem, because the editable or the
+        // init function may swap the dummy for a new instance.
         var editableContext = new EditableContext(dummy, Config?.ModuleKey, true);
         if (editable != null)
         {
@@ -363,6 +363,7 @@ public partial class FrontComponentContentBase<TConfig, TContent> : FrontCompone
         if (ParentUUID != null)
             dummy.ParentUUID = ParentUUID;
         dummy = await initNewItem(dummy, init);
+        editableContext = new EditableContext(dummy, Config?.ModuleKey, true);
 
         await modalService.EditableAsync(
             EditTitle,
@@ -745,7 +746,7 @@ public partial class FrontComponentContentBase<TConfig, TContent> : FrontCompone
             __builder2.AddAttribute(63, "rel", rel);
 
             // The default click is prevented. navigateTo forces a full load for real URLs and
-            // ignores "#".
+            // ignores "#" and the no-op href.
             __builder2.AddEventPreventDefaultAttribute(64, "onclick", true);
             __builder2.AddAttribute(65, "onclick",
                 EventCallback.Factory.Create<MouseEventArgs>(

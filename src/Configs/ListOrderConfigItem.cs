@@ -25,9 +25,8 @@ public class ListOrderConfigItem
     }
     public override int GetHashCode()
     {
-        // The null-coalescing operator binds looser than addition, so the Ascending term only
-        // counts when Property is null.
-        return Property?.GetHashCode() ?? base.GetHashCode() + 7 * Ascending.GetHashCode();
+        // Built from the same values as Equals, so equal items hash alike.
+        return (Property?.GetHashCode() ?? 0) + 7 * Ascending.GetHashCode();
     }
 }
 

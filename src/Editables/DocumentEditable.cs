@@ -27,10 +27,9 @@ namespace Elvavex.WebModules.Editables
                 if (fi.Exists)
                 {
                     fi.Delete();
-                    // After the file is deleted, its folder is removed only if no files remain in
-                    // it. Subfolders are not checked, so a folder holding only subfolders makes
-                    // Delete throw.
-                    if (!fi.Directory.GetFiles().Any()) fi.Directory.Delete();
+                    // After the file is deleted, its folder is removed only if nothing, neither
+                    // files nor subfolders, remains in it.
+                    if (!fi.Directory.GetFileSystemInfos().Any()) fi.Directory.Delete();
                 }
             }
         }

@@ -36,7 +36,7 @@ BEGIN
 	EXEC('CREATE VIEW [dbo].[{0}.ViewTree] AS
 	WITH CategoryParentTree AS
 	(
-		SELECT UUID as RootUUID, UUID, Title as TitlePath, isnull(ParentTreeUUID,'''') as ParentTreeUUID, FolderName FROM [{0}.Tree] 
+		SELECT UUID as RootUUID, UUID, CAST(Title AS nvarchar(2048)) as TitlePath, isnull(ParentTreeUUID,'''') as ParentTreeUUID, FolderName FROM [{0}.Tree] 
 
 		UNION ALL
 

@@ -30,11 +30,11 @@ namespace Elvavex.WebModules.Services
 		public override string _DependencyKey => ServiceKey;
 
 		/// <summary>
-		/// Map items are editable by any user, whatever their roles.
+		/// Map items are editable by the users that may edit any page item.
 		/// </summary>
 		public override bool IsEditable(DynamicPageItem item, IPrincipal user)
 		{
-			return true;
+			return base.IsEditable(item, user);
 		}
 	}
 }

@@ -78,9 +78,14 @@ public class FrontJobTests
         Assert.Equal(2, gallery.FindAll(".gallery-items > div").Count);
         Assert.Equal("1 - 2 z 3", gallery.Find(".pages-gallery .page-stats").TextContent);
 
+        // the archive of each download, at the URL the gallery opens
+        string[] zipped(int download)
+        {
+            using var zip = ZipFile.OpenRead(Elvavex.Environment.Current.MapVirtualPath((string)ctx.JSInterop.Invocations["open"][download].Arguments[0]!));
+            return zip.Entries.Select(it => it.Name).Order().ToArray();
+        }
         gallery.Find("component-button.download").Click();
-        using (var zip = ZipFile.OpenRead(Elvavex.Environment.Current.MapVirtualPath("/tmp/download.zip")))
-            Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg" }, zip.Entries.Select(it => it.Name).Order());
+        Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg" }, zipped(0));
 
         gallery.Find(".gallery-items component-button.delete").Click();
         modal.Find(".modal-footer .btn-secondary").Click();
@@ -88,6 +93,10 @@ public class FrontJobTests
         gallery.Find(".gallery-items component-button.delete").Click();
         modal.Find(".modal-footer .btn-primary").Click();
         Assert.Equal(new[] { "b", "c" }, all<GalleryImage>().Select(it => it.Title));
+        // a later download writes its own archive and leaves the earlier one as it was
+        gallery.Find("component-button.download").Click();
+        Assert.Equal(new[] { "b.jpg", "c.jpg" }, zipped(1));
+        Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg" }, zipped(0));
 
         gallery.Find(".component-menu component-button.delete").Click();
         modal.Find(".modal-footer .btn-primary").Click();
@@ -172,6 +181,12 @@ public class FrontJobTests
         modal.Find(".editable-field-title input").Change("Sibling");
         modal.Find(".modal-footer .btn-primary").Click();
         Assert.Equal(new[] { "Root", "Child", "Grandchild", "Sibling", "Other" }, nodes(tree));
+
+        // an init function that returns a new item hands that item to the dialog
+        tree.InvokeAsync(() => tree.Instance.AddItem(it => new Tree { Repository = it.Repository, FolderName = it.FolderName, Title = "Fresh" }));
+        Assert.Equal("Fresh", modal.Find(".editable-field-title input").GetAttribute("value"));
+        modal.Find(".modal-footer .btn-primary").Click();
+        Assert.Equal(new[] { "Root", "Child", "Grandchild", "Sibling", "Fresh", "Other" }, nodes(tree));
     }
 
     [Fact]
@@ -327,6 +342,25 @@ public class FrontJobTests
             dated(config);
             Assert.Equal(new[] { "March2", "March1" }, titles(render(ctx, item)));
         }
+
+        // in the circuit (no request) the cookie is read through JS, after the filter's first render
+        using (var ctx = new ComponentHost())
+        {
+            get<IHttpContextAccessor>(ctx).HttpContext = null;
+            var (_, _, config) = blog(ctx);
+            var cookies = ctx.JSInterop.Setup<Dictionary<string, string>>("elvavex.getCookies");
+            var listener = new FilterListener();
+            get<Web.EventBus.IScopedEventBus>(ctx).Subscribe(listener);
+            var filter = ctx.Render<DevArticlesFilter>(p => p.Add(it => it.ModuleKey, config.ModuleKey));
+            cookies.SetResult(new() { ["Articles.Filter_" + config.ModuleKey] = Uri.UnescapeDataString(cookie.Split('=', 2)[1]) });
+            filter.WaitForAssertion(() => Assert.Equal((2024, 3), (listener.Heard.Single().Year, listener.Heard.Single().Month)));
+        }
+    }
+
+    class FilterListener
+    {
+        public List<EventBus.ArticleFilterEvent> Heard { get; } = new();
+        public Task HandleAsync(EventBus.ArticleFilterEvent message) { Heard.Add(message); return Task.CompletedTask; }
     }
 
     /// <summary>The detail page the Articles item made, with all its items, rendered in a request.</summary>
@@ -404,6 +438,9 @@ public class FrontJobTests
 
         box.Find("input.search-pole").KeyUp(new KeyboardEventArgs { Code = "Enter" });
         box.WaitForAssertion(() => Assert.Equal("http://localhost/vysledky-hledani/zahr", get<NavigationManager>(ctx).Uri));
+
+        type("zah");
+        box.WaitForAssertion(() => Assert.Empty(suggestions()), TimeSpan.FromSeconds(5));
     }
 
     [Fact]
@@ -457,6 +494,7 @@ public class FrontJobTests
         var frame = render(ctx, item).Find("iframe");
         Assert.Equal(("600", "500"), (frame.GetAttribute("width"), frame.GetAttribute("height")));
         Assert.StartsWith("https://maps.google.com/maps?q=Praha%2C+Karlova+1&", frame.GetAttribute("src"));
+        Assert.False(get<GoogleMapItemService>(ctx).IsEditable(item, new System.Security.Claims.ClaimsPrincipal(new System.Security.Claims.ClaimsIdentity())));
     }
 
     [Fact]

@@ -186,8 +186,9 @@ namespace Elvavex.WebModules.Components.Editors {
                     if(par.TypeEnumValue != ParameterType.Selection) v.Add(new ParameterValue() { ParentUUID = parentContent.UUID, ParameterUUID = par.UUID });
                 } else {
                     // A new parameter starts with one empty value so its row shows up for typing;
-                    // this is not saved until a later edit triggers setValue.
-                    items.Add(par, new List<ParameterValue>() { new ParameterValue() { ParentUUID = parentContent.UUID, ParameterUUID = par.UUID } });
+                    // this is not saved until a later edit triggers setValue. A selection row shows
+                    // its choices without one, so it starts with no value.
+                    items.Add(par, par.TypeEnumValue == ParameterType.Selection ? new List<ParameterValue>() : new List<ParameterValue>() { new ParameterValue() { ParentUUID = parentContent.UUID, ParameterUUID = par.UUID } });
                     await InvokeAsync(StateHasChanged);
                 }
             }

@@ -38,10 +38,10 @@ public partial class StatesConfigEditor : EditableContentComponentBase
         __builder.AddAttribute(14, "value", Microsoft.AspNetCore.Components.BindConverter.FormatValue(this.config.StateConfigUUID));
         __builder.AddAttribute(15, "oninput", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, __value => this.config.StateConfigUUID = __value, this.config.StateConfigUUID));
         __builder.SetUpdatesAttributeName("value");
+        __builder.OpenElement(16, "option");
+        __builder.CloseElement();
         foreach (var c in allConfigs)
         {
-            __builder.OpenElement(16, "option");
-            __builder.CloseElement();
             __builder.AddMarkupContent(17, "\r\n                            ");
             __builder.OpenElement(18, "option");
             __builder.AddContent(19, c.UUID);
@@ -58,8 +58,8 @@ public partial class StatesConfigEditor : EditableContentComponentBase
         __builder.AddAttribute(26, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, this.addConfig));
         __builder.AddMarkupContent(27, "<i class=\"fas fa-plus-circle\"></i>");
         __builder.CloseElement();
-        // Editing is offered only once a config has been chosen.
-        if (!string.IsNullOrEmpty(this.config.StateConfigUUID))
+        // Editing is offered only once a config of the list has been chosen.
+        if (this.selectedConfig != null)
         {
             __builder.OpenElement(28, "button");
             __builder.AddAttribute(29, "title", "Edit config");
@@ -137,8 +137,7 @@ public partial class StatesConfigEditor : EditableContentComponentBase
 
     protected async Task editStateConfig()
     {
-        // selectedConfig is null when the stored UUID matches no listed config, and that null goes
-        // into the edit context.
+        // Offered only when the stored UUID matches a listed config, so selectedConfig is set.
         await this.modalService.EditableAsync<StateConfig>("Edit State config", default, new EditableContext(this.selectedConfig, this.config?.ModuleKey, false, default), async (b, cfg) =>
         {
             if (b)

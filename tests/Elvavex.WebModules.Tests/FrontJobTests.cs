@@ -183,7 +183,7 @@ public class FrontJobTests
         Assert.Equal(new[] { "Root", "Child", "Grandchild", "Sibling", "Other" }, nodes(tree));
 
         // an init function that returns a new item hands that item to the dialog
-        tree.InvokeAsync(() => tree.Instance.AddItem(it => new Tree { Repository = it.Repository, FolderName = it.FolderName, Title = "Fresh" }));
+        tree.InvokeAsync(() => tree.Instance.AddItem(it => new Tree { Repository = it.Repository, FolderName = it.FolderName, Title = "Fresh" })).GetAwaiter().GetResult();
         Assert.Equal("Fresh", modal.Find(".editable-field-title input").GetAttribute("value"));
         modal.Find(".modal-footer .btn-primary").Click();
         Assert.Equal(new[] { "Root", "Child", "Grandchild", "Sibling", "Fresh", "Other" }, nodes(tree));

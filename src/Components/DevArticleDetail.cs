@@ -36,8 +36,8 @@ public class DevArticleDetail : FrontComponentContentBase<ArticleConfig, Article
             var article = Model.Current;
             if (article == null)
             {
-                var url = frontRequestInfoService.GetRouteValue<string>("UserKey");
-                contextService.NotFound404($"Článek '{url}' nebyl nalezen.");
+                var userKey = frontRequestInfoService.GetRouteValue<string>("UserKey");
+                contextService.NotFound404($"Článek '{userKey}' nebyl nalezen.");
             }
             else
             {

@@ -105,7 +105,7 @@ public class DevArticles : FrontComponentContentBase<ArticleConfig, Article>
 
     protected virtual RenderFragment<ArticleModel> renderComponent()
     {
-        var itemRenderer = (RenderFragment<Article>)customRender<Article, IDevComponentTemplateItem<Article>>((c, t) => t.TemplateItemRender(c), RenderItem);
+        var itemRenderer = customRender<Article, IDevComponentTemplateItem<Article>>((c, t) => t.TemplateItemRender(c), RenderItem);
 
         return (model) => (__builder2) =>
         {

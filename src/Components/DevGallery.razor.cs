@@ -128,7 +128,7 @@ namespace Elvavex.WebModules.Components
                     //Smazani souboru pokud uz exituje
                     fi = new System.IO.FileInfo(Environment.Current.MapVirtualPath(url));
                     // ZipArchiveMode.Create opens the file with FileMode.CreateNew, which throws
-                    // if the file exists, so an earlier archive must be removed first.
+                    // if the file exists.
                     if (fi.Exists)
                         fi.Delete();
 

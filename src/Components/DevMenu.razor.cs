@@ -31,7 +31,7 @@ namespace Elvavex.WebModules.Components
 
         protected override async Task OnInitializedAsync()
         {
-            using (var wr = withoutRender())
+            using (withoutRender())
             {
                 await base.OnInitializedAsync();
                 this.EditTitle = "Položka menu";

@@ -56,7 +56,7 @@ public class DevSearchComponent<TItem> : FrontComponentBase where TItem : Conten
                     if (searchTerm == null) searchTerm = "";
 
                     // Suggestions shown before are cleared from the page by a new render.
-                    bool changed = results != null;
+                    bool hadResults = results != null;
 
                     // At least four characters are needed; shorter terms clear the suggestions.
                     // Admins also search unpublished content.
@@ -64,7 +64,7 @@ public class DevSearchComponent<TItem> : FrontComponentBase where TItem : Conten
                     else results = null;
 
                     // Re-renders when there are results, or when earlier results are cleared.
-                    if (changed || results != null)
+                    if (hadResults || results != null)
                     {
                         await InvokeAsync(StateHasChanged);
                     }

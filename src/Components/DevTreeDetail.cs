@@ -16,7 +16,7 @@ public class DevTreeDetail : DevTree, IDevComponentContent<TreeModel> {
     
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
-        __builder.AddContent(0, RenderContent<TreeModel>(Model, RenderComponent, (RenderFragment?)null));
+        __builder.AddContent(0, RenderContent<TreeModel>(Model, RenderComponent, null));
     }
 
     [Parameter]
@@ -25,7 +25,7 @@ public class DevTreeDetail : DevTree, IDevComponentContent<TreeModel> {
     protected override async Task OnInitializedAsync() {
         // Base initialization and the settings below run inside the withoutRender scope, and the
         // single render request at the end comes after that scope is disposed.
-        using(var wrb = withoutRender()) {
+        using(withoutRender()) {
             await base.OnInitializedAsync();
 
             // These are assigned after base initialization, so they override whatever the base
@@ -37,8 +37,8 @@ public class DevTreeDetail : DevTree, IDevComponentContent<TreeModel> {
             // A null Current means the route's UserKey matched no category. The 404 message quotes
             // that key. Rendering still handles the null case by listing root categories.
             if(Model.Current == null) {
-                var url = frontRequestInfoService.GetRouteValue<String>("UserKey");
-                contextService.NotFound404($"Kategorie '{url}' nebyla nalezena.");
+                var userKey = frontRequestInfoService.GetRouteValue<String>("UserKey");
+                contextService.NotFound404($"Kategorie '{userKey}' nebyla nalezena.");
             }
             else {
                 // SEO data and breadcrumbs are set only for an existing category. The category's

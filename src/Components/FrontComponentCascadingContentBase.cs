@@ -90,8 +90,7 @@ public class FrontComponentCascadingContentBase<TConfig, TContent> : FrontCompon
 			return t;
 		}
 
-		var pl = await getData((ctx, query) => getSubItemsQuery(ctx, query, item)) as PagedList<TContent>;
-		var list = pl.ToList();
+		var list = (await getData((ctx, query) => getSubItemsQuery(ctx, query, item))).ToList();
 
 		lock (subitemsCache)
 		{

@@ -20,12 +20,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Primitives;
-using Elvavex.Helpers;
-using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
-using Blazor.IntersectionObserver.Components;
-using Elvavex.Persistency;
 
 namespace Elvavex.WebModules.Components;
 
@@ -190,17 +185,16 @@ public partial class FrontComponentContentBase<TConfig, TContent> : FrontCompone
         var data = await dataService.GetData<TContent, TConfig>(Config, context, customizeSet, ParentUUID,
             filter, (filterVisibility ?? true) && !this.isAdmin, dataSort);
 
-        var sortedData = data;
         // An explicit pageIndex overrides the URL. The page query parameter is read only when
         // paging is on (PageSize > 0), and it defaults to 0.
         var index = pageIndex ?? (Config.PageSize > 0
             ? rawUrl.GetParam<int>(Config.PageParamName ?? "page", 0)
             : 0);
-        // An index of -1 returns an empty page (index 0, size 0) instead of a real page.
+        // An index of -1 returns all items on one page (index 0, size 0: no paging) instead of a page.
         if (index == -1)
-            return sortedData.GetPagedList(0, 0);
+            return data.GetPagedList(0, 0);
 
-        var pageList = sortedData.GetPagedList(index, Config.PageSize);
+        var pageList = data.GetPagedList(index, Config.PageSize);
 
         Data = pageList;
         return pageList;
@@ -262,8 +256,8 @@ public partial class FrontComponentContentBase<TConfig, TContent> : FrontCompone
             // PageSize 10, TotalCount 25 and PageIndex 1 this gives min(10, 25 - 10) = 10, so the
             // next page is loaded. Once it drops to zero or below, the observer firing again does
             // nothing.
-            var pageCount = Math.Min(Data.PageSize, Data.TotalCount - (Data.PageIndex * Data.PageSize));
-            if (pageCount > 0)
+            var remainingCount = Math.Min(Data.PageSize, Data.TotalCount - (Data.PageIndex * Data.PageSize));
+            if (remainingCount > 0)
             {
                 await loadNextPage();
             }

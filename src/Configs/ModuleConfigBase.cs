@@ -20,9 +20,8 @@ public abstract class ModuleConfigBase : ConfigBase, IModuleConfig
 
     public ModuleConfigBase()
     {
-        var type = GetType().Name;
         // The runtime type name is used, so each derived config gets its own UUID prefix.
-        ConfigPrefix = type;
+        ConfigPrefix = GetType().Name;
     }
 
     public override string UUID

@@ -55,10 +55,10 @@ public class ModuleConfigEditable<T> : EditableBase<T> where T : IModuleConfig
 			.WithTitle("Admin menu title")
 			.WithEditor(EditFieldType.Text);
 
-		var m = context.Target;
+		var target = context.Target;
 
 		//! Editable FormPosted - PostConfig
-		if (m is FormPostedConfig postConfig)
+		if (target is FormPostedConfig postConfig)
 		{
 			// FormPostedConfig is tested before IModuleContentConfig, so a posted-form config gets
 			// this set and never the paging and preview fields of the else branch. Repository and
@@ -106,13 +106,12 @@ public class ModuleConfigEditable<T> : EditableBase<T> where T : IModuleConfig
 					// The site is read from the target each time it is needed rather than captured
 					// once, falling back to "base". The selected values are handed back as a
 					// string array.
-					var op = new SitePersistableLookupOptions<MailConfig>(repo)
+					return new SitePersistableLookupOptions<MailConfig>(repo)
 					{
 						GetSiteName = () => (context.Target as FormPostedConfig)?.SiteName ?? "base",
 						AllowNull = false,
 						MultiValueConverter  = e => e.Cast<string>().ToArray()
 					};
-					return op;
 				});
 
 			// Offers the descendants of FormPosted, listed by short type name. Two such types with
@@ -132,7 +131,7 @@ public class ModuleConfigEditable<T> : EditableBase<T> where T : IModuleConfig
 
 
 		//! Editable repository
-		else if (m is IModuleContentConfig contentConfig)
+		else if (target is IModuleContentConfig contentConfig)
 		{
 			yield return this.Field<IModuleContentConfig>(it => it.RepositoryName)
 				.WithTitle("Repository")
@@ -200,7 +199,7 @@ public class ModuleConfigEditable<T> : EditableBase<T> where T : IModuleConfig
 				.WithTitle("Content view")
 				.WithLookupEditor(() => Environment.GetService<ContentComponentLookupOptions>());
 
-		//! IStateConfig
+		//! IStateConfigReference
 		if (context.Target is IStateConfigReference) {
 			yield return this.Field<IStateConfigReference>(it => it.StateConfigUUID)
 				.WithTitle("States")
@@ -209,9 +208,8 @@ public class ModuleConfigEditable<T> : EditableBase<T> where T : IModuleConfig
 
 		// The checks from here on are independent of the FormPosted and content branches above, so
 		// one target can get fields from both groups.
-		var pc = context.Target;
 		// * Editable - Article modules
-		if (pc is ArticleConfig articleConfig) {
+		if (target is ArticleConfig articleConfig) {
 
 			yield return this.Field<ArticleConfig>(it => it.ImageLeft)
 				.WithTitle("Item image left")
@@ -223,7 +221,7 @@ public class ModuleConfigEditable<T> : EditableBase<T> where T : IModuleConfig
 			
 		}
 
-		else if (pc is GalleryConfig galleryConfig) {
+		else if (target is GalleryConfig galleryConfig) {
 
 			yield return this.Field<GalleryConfig>(it => it.CaptionPosition)
 				.WithTitle("Image caption position")
@@ -231,7 +229,7 @@ public class ModuleConfigEditable<T> : EditableBase<T> where T : IModuleConfig
 
 		}
 
-		else if (pc is TreeConfig treeConfig) {
+		else if (target is TreeConfig treeConfig) {
 
 			yield return this.Field<TreeConfig>(it => it.TreeType)
 				.WithTitle("Type of tree")
@@ -239,7 +237,7 @@ public class ModuleConfigEditable<T> : EditableBase<T> where T : IModuleConfig
 
 		}
 
-		else if (pc is MenuConfig menuConfig) {
+		else if (target is MenuConfig menuConfig) {
 
 			yield return this.Field<MenuConfig>(it => it.NewPageLayout)
 				.WithTitle("New page layout")

@@ -16,9 +16,7 @@ namespace Elvavex.WebModules.Models
             if (string.IsNullOrEmpty(StateConfigUUID)) return null;
             // The UUID is expected to start with "StateConfig."; Substring cuts that prefix off to
             // get the module key. A shorter value throws.
-            var cfg = new StateConfig() { ModuleKey = StateConfigUUID.Substring("StateConfig.".Length), SiteName = siteName };
-            var actual = cfg.AsActual();
-            return actual;
+            return new StateConfig() { ModuleKey = StateConfigUUID.Substring("StateConfig.".Length), SiteName = siteName }.AsActual();
         }
 
         /// <summary>

@@ -35,8 +35,7 @@ public class ArticleDetailItemService: PageItemServiceBase<DevArticleDetail>
     public override void Init(Page page, DynamicPageItem item)
     {
         base.Init(page, item);
-        var keyItem = "ModuleKey";
-        var moduleKey = item.Parameters.GetValue<string>(keyItem);
+        var moduleKey = item.Parameters.GetValue<string>("ModuleKey");
         if (string.IsNullOrEmpty(moduleKey))
             throw new Exception("ModuleKey for Article detail is not set.");
 

@@ -129,7 +129,7 @@ public class ArticleService
 
             return ReflectionHelper.Clone<T, T>(model);
         }
-        catch (JsonException ex)
+        catch (JsonException)
         {
             // A cookie that cannot be deserialized is deleted so later requests do not fail again;
             // null is returned.

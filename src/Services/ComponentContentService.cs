@@ -19,22 +19,22 @@ namespace Elvavex.WebModules.Services
                 .Where(it => it.IsAssignableTo(typeof(IDevComponentContent)))
                 .Select(it => getContentTypeName(it));
         }
-        private static string getContentTypeName(Type it)
+        private static string getContentTypeName(Type type)
         {
             // Only the last namespace segment is used, with underscores shown as dots; in
             // "X.Blog_Post" it becomes "Blog.Post".
-            var ns = it.Namespace.Substring(it.Namespace.LastIndexOf(".") + 1).Replace("_", ".");
+            var ns = type.Namespace.Substring(type.Namespace.LastIndexOf(".") + 1).Replace("_", ".");
             if (ns == "CustomTemplates")
             {
-                return $"CustomTemplates.{it.Name}";
+                return $"CustomTemplates.{type.Name}";
             }
 
-            // Components directly in a Components or CustomTemplates namespace are named by type
-            // name instead, because many share that namespace.
+            // Components directly in a Components namespace (or CustomTemplates in another case) are
+            // named by type name instead, because many share that namespace.
             if (ns.Equals("Components", StringComparison.OrdinalIgnoreCase) ||
                 ns.Equals("CustomTemplates", StringComparison.OrdinalIgnoreCase))
             {
-                return it.Name;
+                return type.Name;
             }
 
             return ns;

@@ -84,7 +84,7 @@ public class ConfigModuleDataService
         }
 
         // When neither dataSort nor Orders is given, the query keeps the order from the store.
-        IQueryable<TContent> result = set as IQueryable<TContent>;
+        IQueryable<TContent> result = set;
         if (dataSort != null)
             result = await dataSort(ctx, set);
         else

@@ -54,18 +54,17 @@ public class ModuleManager : FilePersistableServiceBase<IModuleConfig>
 
     public IModuleConfig GetModuleTargetConfig(string configName, string siteName, string moduleKey)
     {
-        var p = ReflectionHelper.FindType(configName, true);
-        if (p == null)
+        var configType = ReflectionHelper.FindType(configName, true);
+        if (configType == null)
             throw new Exception($"Cannot find type for module config '{configName}'");
 
-        IModuleConfig config = (IModuleConfig)Activator.CreateInstance(p);
+        IModuleConfig config = (IModuleConfig)Activator.CreateInstance(configType);
         config.ModuleKey = moduleKey;
         config.SiteName = siteName;
         object[] args = [config];
         // Calls GetModuleConfig with the runtime type, so the persistable service registered for
         // that concrete config type loads it.
-        var updated = (IModuleConfig)ReflectionHelper.InvokeGeneric(this.GetType(), this, [p], nameof(GetModuleConfig), ref args);
-        return updated;
+        return (IModuleConfig)ReflectionHelper.InvokeGeneric(this.GetType(), this, [configType], nameof(GetModuleConfig), ref args);
     }
     public T GetModuleConfig<T>(T dummy) where T : IPersistable
     {

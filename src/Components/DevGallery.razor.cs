@@ -268,7 +268,7 @@ namespace Elvavex.WebModules.Components
 
         protected virtual RenderFragment<GalleryModel> renderComponent()
         {
-            var itemRenderer = (RenderFragment<GalleryImage>)customRender<GalleryImage, IDevComponentTemplateItem<GalleryImage>>((c, t) => t.TemplateItemRender(c), RenderItem);
+            var itemRenderer = customRender<GalleryImage, IDevComponentTemplateItem<GalleryImage>>((c, t) => t.TemplateItemRender(c), RenderItem);
 
             return (model) => (__builder2) =>
             {

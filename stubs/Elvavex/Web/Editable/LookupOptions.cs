@@ -123,7 +123,7 @@ namespace Elvavex.Web.Components.Editable
 
     /// <summary>
     /// Contents of type <typeparamref name="T"/> from a repository: LookupKey is the stored property
-    /// (UUID by default), LookupFields are shown and searched (Title-less types show the key).
+    /// (UUID by default), LookupFields are shown and searched (without LookupFields, the key).
     /// </summary>
     public class ContentLookupOptions<T> : LookupOptions where T : ContentBase
     {

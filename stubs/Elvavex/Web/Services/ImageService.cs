@@ -19,7 +19,7 @@ public class ImageService
 
     /// <summary>
     /// The URL of the image sized to fit <paramref name="width"/> × <paramref name="height"/>
-    /// (0: free): the image URL with "width" and "height" query values, and "mode=crop" for a cut to that size.
+    /// (0: free): the image URL with "width" and "height" query values.
     /// </summary>
     public string GetCachedImageUrl(string url, int width, int height) => SizedUrl(url, width, height, false);
 

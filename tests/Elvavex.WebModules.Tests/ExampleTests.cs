@@ -53,7 +53,7 @@ public class ExampleTests
         Assert.Equal(new[] { "ArticleDetail", "Gallery" }, detail.DynamicItems.Select(it => it.TypeName));
 
         new Article { FolderName = config.FolderName, Title = "První článek", Perex = "Úvod", Date = DateTime.Now.AddDays(-1), ExposeDate = DateTime.Now.AddDays(-1) }.Save();
-        var cut = ctx.Render(FrontJobTests.fragment(ctx, articles));
+        var cut = ctx.Render(FrontTests.fragment(ctx, articles));
         Assert.Contains("První článek", cut.Markup);
         Assert.Contains("/clanky/prvni-clanek", cut.Markup);
     }
@@ -78,7 +78,7 @@ public class ExampleTests
         using var ctx = new ComponentHost(url: "http://localhost/kontakt");
         start(ctx);
 
-        var form = ctx.Render(FrontJobTests.fragment(ctx, page(ctx, "kontakt").DynamicItems.Single(it => it.TypeName == "Form")));
+        var form = ctx.Render(FrontTests.fragment(ctx, page(ctx, "kontakt").DynamicItems.Single(it => it.TypeName == "Form")));
         form.Find(".form-name input").Change("Jan");
         form.Find(".form-phone input").Change("601 123 456");
         form.Find("form").Submit();

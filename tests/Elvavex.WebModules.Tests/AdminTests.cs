@@ -15,8 +15,8 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Elvavex.WebModules.Tests;
 
-/// <summary>Admin editing (jobs 14–18): dialogs opened through ModalService and shown by ModalHost, as the CMS does.</summary>
-public class AdminJobTests
+/// <summary>Admin editing: dialogs opened through ModalService and shown by ModalHost, as the CMS does.</summary>
+public class AdminTests
 {
     // an admin page with its dialog host; Edit opens the edit dialog of an item
     sealed class Admin : IDisposable

@@ -22,8 +22,8 @@ using Rendered = Bunit.IRenderedComponent<Bunit.Rendering.ContainerFragment>;
 
 namespace Elvavex.WebModules.Tests;
 
-/// <summary>The front jobs, rendered through the library's components and page item services.</summary>
-public class FrontJobTests
+/// <summary>The front modules, rendered through the library's components and page item services.</summary>
+public class FrontTests
 {
     record Upload(string Name, string Text) : IFileUploadInfo
     {

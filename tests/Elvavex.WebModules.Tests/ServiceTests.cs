@@ -27,7 +27,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Elvavex.WebModules.Tests
 {
-    public class ServiceJobTests : IDisposable
+    public class ServiceTests : IDisposable
     {
         TestHost host = new();
         public void Dispose() => host.Dispose();
@@ -138,7 +138,7 @@ namespace Elvavex.WebModules.Tests
         public void Content_component_named_in_the_config_replaces_the_module_render()
         {
             var entry = Assembly.GetEntryAssembly();
-            Assembly.SetEntryAssembly(typeof(ServiceJobTests).Assembly);
+            Assembly.SetEntryAssembly(typeof(ServiceTests).Assembly);
             try
             {
                 using var ctx = new ComponentHost();

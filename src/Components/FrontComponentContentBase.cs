@@ -338,13 +338,12 @@ public partial class FrontComponentContentBase<TConfig, TContent> : FrontCompone
         var dummy = ContentBase.Create<TContent>();
         var editable = editableService.GetEditable(dummy);
 
-        // The context is built again after CreateNew and initNewItem, because the editable or the
-        // init function may swap the dummy for a new instance.
+        // The context is built again after initNewItem, because the editable or the init function
+        // may swap the dummy for a new instance.
         var editableContext = new EditableContext(dummy, Config?.ModuleKey, true);
         if (editable != null)
         {
             dummy = (TContent)editable.CreateNew(editableContext);
-            editableContext = new EditableContext(dummy, Config?.ModuleKey, true);
         }
 
         // Values from the new item and its editable are kept. Only missing repository and folder

@@ -125,13 +125,7 @@ namespace Elvavex.WebModules.Components
                 System.IO.FileInfo fi = null;
                 try
                 {
-                    //Smazani souboru pokud uz exituje
                     fi = new System.IO.FileInfo(Environment.Current.MapVirtualPath(url));
-                    // ZipArchiveMode.Create opens the file with FileMode.CreateNew, which throws
-                    // if the file exists.
-                    if (fi.Exists)
-                        fi.Delete();
-
                     if (!fi.Directory.Exists)
                         fi.Directory.Create();
 
